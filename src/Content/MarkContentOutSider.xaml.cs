@@ -1,0 +1,84 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using valvotec.sl.client.Entity;
+
+namespace valvotec.sl.client.Content
+{
+    public partial class MarkContentOutSider : UserControl
+    {
+        public delegate void CloseEventHandler(object sender);
+        public event CloseEventHandler Close;
+
+        private ChannelInfo _channelInfo;
+        
+        public MarkContentOutSider()
+        {
+            InitializeComponent();
+        }
+
+        private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
+        {
+            SetRate(_channelInfo);
+        }
+        public ChannelInfo ChannelInfo
+        {
+            get { return _channelInfo; }
+            set
+            {
+                _channelInfo = value;
+                SetRate(_channelInfo);
+            }
+        }
+
+        /// <summary>
+        /// With a channel, this only sets the score and returns; the five level items are added
+        /// only when the channel is null. Each null call, including the one from Loaded, appends
+        /// another five items.
+        /// </summary>
+        private void SetRate(ChannelInfo channelInfo)
+        {
+            if (channelInfo != null)
+            {
+                // The Rating value is a fraction of the full scale, so Mark is scaled by 0.1; for
+                // example, a Mark of 7 gives 0.7.
+                xRating.Value = channelInfo.Mark * 0.1;
+                channelInfo = null;
+                return;
+            }
+            string[] starlevel = { "差", "不好", "一般", "好", "很好" };
+            foreach (var str in starlevel)
+            {
+                RatingItem ri = new RatingItem
+                {
+                    Content = str,
+                    FontSize = 10,
+                    Foreground = new SolidColorBrush(Colors.Orange),
+                    Margin = new Thickness(15, 0, 15, 0)
+                };
+                ToolTipService.SetToolTip(ri, str);
+                xRating.Items.Add(ri);
+            }
+            // Continuous selection highlights every item up to the chosen one.
+            xRating.SelectionMode = RatingSelectionMode.Continuous;
+
+        }
+
+        private void xOKButton_Click(object sender, RoutedEventArgs e)
+        {
+            // The dialog is hidden before Close is raised, so handlers already see it collapsed.
+            this.Visibility = Visibility.Collapsed;
+            if(Close != null)
+            Close(this);
+        }
+
+        private void xCancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.Visibility = Visibility.Collapsed;
+            if (Close != null)
+            Close(this);
+        }
+    }
+}
