@@ -114,6 +114,7 @@ namespace valvotec.sl.client
 				case ContentMode.Mark:
 				{
 					this.xMarkContent.Visibility = Visibility.Visible;
+					this.xMarkContent.ChannelInfo = this._channelInfo;
 					break;
 				}
 				case ContentMode.Program:

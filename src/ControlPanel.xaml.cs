@@ -452,7 +452,7 @@ namespace valvotec.sl.client
 
         private void xSearchButton_Click(object sender, RoutedEventArgs e)
         {
-            if (xSearchTextBox.Text.Trim() == "")
+            if (xSearchTextBox.Text.Trim() == "" || xSearchTextBox.Text.Trim() == "搜索片名...")
             {
                 return;
             }
@@ -468,7 +468,7 @@ namespace valvotec.sl.client
             {
                 // The placeholder text is treated as empty so pressing Enter does not search for
                 // it.
-                if (xSearchTextBox.Text.Trim() == "请输入您要搜索的内容" || xSearchTextBox.Text.Trim() == "")
+                if (xSearchTextBox.Text.Trim() == "搜索片名..." || xSearchTextBox.Text.Trim() == "")
                 {
                     return;
                 }

@@ -8,7 +8,7 @@ namespace valvotec.sl.client
     /// Describes a two-finger gesture by comparing the spacing between the fingers at the start
     /// with the spacing at the end.
     /// </summary>
-    public class DoubleFingerZoomGestureEventArgs
+    public partial class DoubleFingerZoomGestureEventArgs
     {
         private TouchPoint _fromPoint1;
         private TouchPoint _toPoint1;

@@ -10,7 +10,7 @@ namespace valvotec.sl.client
     /// The translations are signed. The sign gives the direction along each axis and the size gives
     /// the distance.
     /// </summary>
-    public class SingleFingerGestureEventArgs : EventArgs
+    public partial class SingleFingerGestureEventArgs : EventArgs
     {
         /// <summary>
         /// x轴移动方向和大小
@@ -26,7 +26,7 @@ namespace valvotec.sl.client
     /// Carries a pan and a zoom together. The scale values multiply the current size: 1 leaves it
     /// unchanged, 2 doubles it and 0.5 halves it.
     /// </summary>
-    public class DoubleFingerZoomGestureEventArgs : EventArgs
+    public partial class DoubleFingerZoomGestureEventArgs : EventArgs
     {
         /// <summary>
         /// x轴移动方向和大小

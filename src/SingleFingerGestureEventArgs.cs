@@ -11,7 +11,7 @@ namespace valvotec.sl.client
     /// Describes one finger's swipe from its down point to its up point; Duration is the difference
     /// of the two frame timestamps.
     /// </summary>
-    public class SingleFingerGestureEventArgs
+    public partial class SingleFingerGestureEventArgs
     {
         private TouchPoint _from;
         public TouchPoint From

@@ -4,7 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using valvotec.sl.client.Controls;
 using valvotec.sl.client.Content;
-using valvotec.sl.client.Manager;
 using valvotec.sl.client.Log;
 using valvotec.sl.client.Entity;
 

@@ -10,7 +10,6 @@ using valvotec.sl.client.Log;
 using valvotec.sl.client.Entity;
 using valvotec.sl.client.Factory;
 using System.Collections.Generic;
-using valvotec.sl.client.Common;
 using valvotec.sl.client.Content;
 
 namespace valvotec.sl.client.Content

@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Media.Imaging;
 using valvotec.sl.client.Entity;
-using valvotec.sl.client.UI;
 using valvotec.sl.client.Log;
 
 namespace valvotec.sl.client.Controls

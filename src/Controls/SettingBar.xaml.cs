@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using valvotec.sl.client;
-using valvotec.sl.client.Content.SettingContent;
+using static valvotec.sl.client.Content.SettingContent;
 
 namespace valvotec.sl.client.Controls
 {
