@@ -257,6 +257,11 @@ namespace Host
             {
                 sb.Append(" \"").Append(((ContentControl)element).Content).Append('"');
             }
+            Brush foreground = element is TextBlock ? ((TextBlock)element).Foreground : element is Control ? ((Control)element).Foreground : null;
+            if (foreground is SolidColorBrush)
+            {
+                sb.Append(" foreground=").Append(((SolidColorBrush)foreground).Color);
+            }
             if (element is ToggleButton)
             {
                 sb.Append(" checked=").Append(((ToggleButton)element).IsChecked);

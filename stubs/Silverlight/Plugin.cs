@@ -35,6 +35,9 @@ namespace System.Windows
         public static bool UpdateAvailable { get; set; }
         public static Exception UpdateError { get; set; }
 
+        /// <summary>运行到空闲时为在途请求实等的最长时间（默认 10 秒；超时测试可调小）。</summary>
+        public static TimeSpan RequestWait { get; set; } = TimeSpan.FromSeconds(10);
+
         /// <summary>应用已关闭（MainWindow.Close 或 Exit）。</summary>
         public static bool IsClosed { get; internal set; }
 

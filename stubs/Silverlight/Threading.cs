@@ -83,7 +83,7 @@ namespace System.Windows.Threading
         }
 
         /// <summary>
-        /// 处理队列、布局与在途请求（每次最多实等 10 秒），直到无事可做。计时器不在这里触发。
+        /// 处理队列、布局与在途请求（每次最多实等 Plugin.RequestWait），直到无事可做。计时器不在这里触发。
         /// </summary>
         internal void RunUntilIdle()
         {
@@ -117,7 +117,7 @@ namespace System.Windows.Threading
                     {
                         return;
                     }
-                    if (!Monitor.Wait(_lock, 10000) && _queue.Count == 0)
+                    if (!Monitor.Wait(_lock, Plugin.RequestWait) && _queue.Count == 0)
                     {
                         return;
                     }

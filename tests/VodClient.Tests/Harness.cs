@@ -74,12 +74,18 @@ namespace VodClient.Tests
             return Screen.Split('\n').Where(l => l.Contains(text)).ToArray();
         }
 
-        /// <summary>屏幕上第 nth 个含 text 的行的序号</summary>
-        public int Index(string text, int nth = 0)
+        /// <summary>屏幕上第 nth 个含 text 的行</summary>
+        public string Line(string text, int nth = 0)
         {
             string[] lines = Lines(text);
             Assert.True(lines.Length > nth, "not on screen: " + text + "\n" + Screen);
-            return int.Parse(lines[nth].Trim().Split(' ')[0], CultureInfo.InvariantCulture);
+            return lines[nth];
+        }
+
+        /// <summary>屏幕上第 nth 个含 text 的行的序号</summary>
+        public int Index(string text, int nth = 0)
+        {
+            return int.Parse(Line(text, nth).Trim().Split(' ')[0], CultureInfo.InvariantCulture);
         }
 
         public string Click(string text, int nth = 0)
