@@ -282,6 +282,11 @@ namespace VodClient.Tests
             {
                 s.Click("Button xSystemSettingButton");
                 Assert.Single(s.Lines("CheckBox xEffectsSwitchCheckBox checked=" + !before));
+                s.Click("CheckBox xEffectsSwitchCheckBox");
+                s.Click("HeaderButton xTVButton");
+                Assert.Contains("foreground=" + (before ? "#FFF5F5F5" : "#FFFFFFFF"), s.Line("Button \"全部\""));
+                s.Click("CheckBox xEffectsSwitchCheckBox");
+                Assert.Contains("foreground=" + (before ? "#FFFFFFFF" : "#FFF5F5F5"), s.Line("Button \"全部\""));
             }
         }
 
