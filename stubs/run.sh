@@ -3,7 +3,7 @@
 # 用法：bash stubs/run.sh [--oob] [--width W] [--height H]   （之后在宿主里逐行键入命令）
 set -euo pipefail
 cd "$(dirname "$0")/.."
-dotnet build VodClient.slnx -v q -nologo >&2
+dotnet build VodClient.slnx -v q -nologo -clp:ErrorsOnly >&2
 port="${VOD_PORT:-8750}"
 dotnet stubs/VodServer/bin/Debug/net10.0/VodServer.dll "$port" >"${TMPDIR:-/tmp}/vodserver.log" 2>&1 &
 server=$!

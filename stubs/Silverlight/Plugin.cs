@@ -125,9 +125,9 @@ namespace System.Windows
                     step = TimeSpan.FromMilliseconds(100);
                 }
                 Clock.Now += step;
-                DispatcherTimer.FireDue();
                 Storyboard.Tick();
                 MediaElement.Tick();
+                DispatcherTimer.FireDue();
                 RunUntilIdle();
             }
         }
