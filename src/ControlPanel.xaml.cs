@@ -79,7 +79,7 @@ namespace valvotec.sl.client
 
         private bool _isEnable = true;
 
-        private double _Soundvalue = 0;
+        private double _Soundvalue = 0.5;
         private ChannelDetailInfo _channelDetailInfo;
         private Duration _naturalDuration = new Duration();
         private bool _isDragging;

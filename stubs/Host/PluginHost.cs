@@ -282,7 +282,8 @@ namespace Host
             {
                 MediaElement media = (MediaElement)element;
                 sb.Append(" source=").Append(media.Source).Append(" state=").Append(media.CurrentState)
-                  .Append(" position=").Append(media.Position.ToString("hh\\:mm\\:ss"));
+                  .Append(" position=").Append(media.Position.ToString("hh\\:mm\\:ss"))
+                  .Append(" volume=").Append(media.Volume.ToString(CultureInfo.InvariantCulture));
             }
             if (element is Control && !((Control)element).IsEnabled)
             {

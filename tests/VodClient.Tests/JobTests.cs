@@ -175,8 +175,14 @@ namespace VodClient.Tests
                 s.Do("key " + s.Index("WindowControlPlayerSlider") + " Shift+Right");
                 s.Do("wait 1");
                 Assert.DoesNotContain("\"00:00:04 /", s.Screen);
+                s.Click("Button xMuteButton");
+                Assert.Contains("volume=0", s.Line("MediaElement"));
+                s.Click("Button xUnmuteButton");
+                Assert.Contains("volume=0.5", s.Line("MediaElement"));
                 s.Click("Button xStopButton");
                 Assert.Contains("state=Stopped", s.Screen);
+                s.Click("Button xFullScreenButton");
+                Assert.True(System.Windows.Application.Current.Host.Content.IsFullScreen);
             }
         }
 
@@ -201,16 +207,20 @@ namespace VodClient.Tests
             using (Session s = new Session())
             {
                 s.Click("Button xChannelImageButton");
-                s.Do("wait 4.5");
+                s.Click("HeaderButton xTVButton");
+                s.Click("Button xChannelImageButton", 2);
+                s.Click("Button xNextButton");
+                s.Do("wait 2.5");
                 s.Click("Button xStopButton");
             }
             using (Session s = new Session(keepStore: true))
             {
                 s.Click("Button xHistoryButton");
-                Assert.Contains("星际迷航者 观看到  (00:00:04)", s.Line("TextBlock xSimpleRecordText"));
+                Assert.Contains("小城故事三则 观看到 第2集 (00:00:02)", s.Line("TextBlock xSimpleRecordText"));
+                Assert.Contains("星际迷航者 观看到  (00:00:00)", s.Line("TextBlock xSimpleRecordText", 1));
                 s.Do("enter " + s.Index("HistoryRecordItem xItem0"));
                 s.Click("Button xHistoryRecordButton");
-                Assert.Contains("play/3/1.wmv state=Playing position=00:00:04", s.Screen);
+                Assert.Contains("play/13/2.wmv state=Playing position=00:00:02", s.Screen);
             }
         }
 

@@ -115,6 +115,28 @@ namespace VodClient.Tests
         }
 
         [Fact]
+        public void UpdateCheck_EachErrorShowsItsOwnMessage()
+        {
+            try
+            {
+                Plugin.UpdateError = new PlatformNotSupportedException();
+                using (Session s = new Session(outOfBrowser: true))
+                {
+                    Assert.Contains("不能运行在您的 Silverlight 版本中", s.Line("TextBlock xInfoTextBlock \"发现新版本"));
+                }
+                Plugin.UpdateError = new InvalidOperationException("磁盘已满");
+                using (Session s = new Session(outOfBrowser: true))
+                {
+                    Assert.Contains("不能升级，错误原因是: 磁盘已满", s.Line("TextBlock xInfoTextBlock \"发现新版本"));
+                }
+            }
+            finally
+            {
+                Plugin.UpdateError = null;
+            }
+        }
+
+        [Fact]
         public void Util_EncodesReversiblyForAUrlSplitsKeepingEmptyFieldsAndParsesColours()
         {
             string text = "logname=TC&uid=机器&staytime=5";
