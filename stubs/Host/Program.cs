@@ -32,6 +32,8 @@ namespace Host
                         break;
                 }
             }
+            // 消息框与脚本没有浏览器可显示，写到屏幕输出里
+            System.Windows.Plugin.LogWriter = Console.Out;
             PluginHost host = new PluginHost(source ?? PluginHost.DefaultSource(), width, height, outOfBrowser);
             Console.Write(host.Screen());
             string line;

@@ -310,6 +310,7 @@ namespace VodClient.Tests
                 StringWriter log = new StringWriter();
                 System.Windows.Plugin.LogWriter = log;
                 s.Click("Button xInstallButton");
+                System.Windows.Plugin.LogWriter = null;
                 Assert.Contains("无需再次安装", log.ToString());
                 s.Click("Button xMaxButton");
                 Assert.True(System.Windows.Application.Current.Host.Content.IsFullScreen);
