@@ -205,6 +205,15 @@ namespace Host
         {
             _screen.Clear();
             StringBuilder sb = new StringBuilder();
+            if (Application.Current != null)
+            {
+                // 不编号的首行：内容区大小、浏览器外的窗口状态、是否全屏
+                Content content = Application.Current.Host.Content;
+                sb.Append(new string(' ', 5)).Append("Plugin size=").Append(content.ActualWidth.ToString(CultureInfo.InvariantCulture))
+                  .Append('x').Append(content.ActualHeight.ToString(CultureInfo.InvariantCulture))
+                  .Append(" window=").Append(Application.Current.IsRunningOutOfBrowser ? Application.Current.MainWindow.WindowState.ToString() : "InBrowser")
+                  .Append(" fullscreen=").Append(content.IsFullScreen ? "yes" : "no").AppendLine();
+            }
             if (Application.Current != null && Application.Current.RootVisual != null)
             {
                 Describe(Application.Current.RootVisual, 0, sb);

@@ -46,6 +46,12 @@ namespace Host
                 {
                     return 0;
                 }
+                // 窗口已关闭（浏览器外的 关闭），应用已退出
+                if (System.Windows.Plugin.IsClosed)
+                {
+                    Console.WriteLine("bye");
+                    return 0;
+                }
             }
             host.Quit();
             return 0;

@@ -239,6 +239,7 @@ namespace System.Windows
         {
             bool available = Plugin.UpdateAvailable;
             Exception error = Plugin.UpdateError;
+            Plugin.WriteLog("CheckAndDownloadUpdate: " + (error != null ? "error " + error.Message : available ? "update available" : "no update"));
             Deployment.Current.Dispatcher.BeginInvoke(delegate
             {
                 if (CheckAndDownloadUpdateCompleted != null)

@@ -257,7 +257,9 @@ namespace System.Windows
             if (target == null)
             {
                 UIElement focused = FocusManager.Focused;
-                target = focused != null && focused._isLive && focused.IsVisibleInTree ? focused : null;
+                // 控件变为不可用时失去键盘焦点，键交给页面
+                Control control = focused as Control;
+                target = focused != null && focused._isLive && focused.IsVisibleInTree && (control == null || control.IsEnabledInTree) ? focused : null;
                 if (target == null && OverlayList.Count > 0)
                 {
                     target = OverlayList[OverlayList.Count - 1];
