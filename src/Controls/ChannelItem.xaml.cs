@@ -143,7 +143,7 @@ namespace valvotec.sl.client.Controls
 
         private void xChannelImageButton_Click(object sender, RoutedEventArgs e)
         {
-            if (_handler != null)
+            if (_handler != null && _channelInfo != null)
             {
                 _handler.Invoke(this, _channelInfo);
             }

@@ -55,13 +55,13 @@ namespace valvotec.sl.client.Controls
             this.xTypeTB.Text = "类型:" + channelDetailInfo.TypeID.ToString();
             this.xYearTB.Text = "年代:" + channelDetailInfo.YearTags;
             this.xChannelImage.Source = util.GetImage(channelDetailInfo.ImgUrl);
-            // Rows are only collapsed here and never made visible again, so on a reused control a
-            // row hidden for one show stays hidden for later ones.
-            if (string.IsNullOrEmpty(channelDetailInfo.ActTags)) this.xActorTB.Visibility = Visibility.Collapsed;
-            if (string.IsNullOrEmpty(channelDetailInfo.AreaTags)) this.xAreaTB.Visibility = Visibility.Collapsed;
-            if (string.IsNullOrEmpty(channelDetailInfo.DirectorTags)) this.xDirectorTB.Visibility = Visibility.Collapsed;
-            if (string.IsNullOrEmpty(channelDetailInfo.Title)) this.xTitleTB.Visibility = Visibility.Collapsed;
-            if (string.IsNullOrEmpty(channelDetailInfo.YearTags)) this.xYearTB.Visibility = Visibility.Collapsed;
+            // Each row is hidden when its field is empty and shown again otherwise, so on a reused
+            // control a row hidden for one show reappears for a later one that has the field.
+            this.xActorTB.Visibility = string.IsNullOrEmpty(channelDetailInfo.ActTags) ? Visibility.Collapsed : Visibility.Visible;
+            this.xAreaTB.Visibility = string.IsNullOrEmpty(channelDetailInfo.AreaTags) ? Visibility.Collapsed : Visibility.Visible;
+            this.xDirectorTB.Visibility = string.IsNullOrEmpty(channelDetailInfo.DirectorTags) ? Visibility.Collapsed : Visibility.Visible;
+            this.xTitleTB.Visibility = string.IsNullOrEmpty(channelDetailInfo.Title) ? Visibility.Collapsed : Visibility.Visible;
+            this.xYearTB.Visibility = string.IsNullOrEmpty(channelDetailInfo.YearTags) ? Visibility.Collapsed : Visibility.Visible;
             // The synopsis starts collapsed in the markup and appears once a show is set.
             this.xChannelInfoText.Visibility = Visibility.Visible;
             this.xChannelInfoText.Text = _channelDetailInfo.Content;

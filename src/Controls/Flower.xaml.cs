@@ -157,7 +157,7 @@ namespace valvotec.sl.client.Controls
             }
             isSport = true;
             this.Visibility = Visibility.Visible;
-            this.sb.Begin();
+            this.sbFlowerSpin.Begin();
         }
         /// <summary>
         /// 停止
@@ -166,7 +166,7 @@ namespace valvotec.sl.client.Controls
         {
             // Always hides the control, even when start was never called.
             isSport = false;
-            this.sb.Stop();
+            this.sbFlowerSpin.Stop();
             this.hidden();
         }
         /// <summary>

@@ -119,6 +119,8 @@ namespace valvotec.sl.client.Controls
                     channelDetailFactory.GetChannelDetailByVIDSucceed += new ChannelDetailFactory.GetChannelDetailByVIDSucceedEventHandler(channelDetailFactory_GetChannelDetailByVIDSucceed);
                     channelDetailFactory.GetChannelDetailAsync(channelInfo.VID);
                     xChannelInfoButton.Tag = channelInfo;
+                    // 先移除再添加，记录多次设置时单击也只引发一次
+                    xChannelInfoButton.Click -= new RoutedEventHandler(xChannelInfoButton_Click);
                     xChannelInfoButton.Click += new RoutedEventHandler(xChannelInfoButton_Click);
                 }
                 catch (Exception ex)
@@ -151,7 +153,11 @@ namespace valvotec.sl.client.Controls
         /// </summary>
         private void channelDetailFactory_GetChannelDetailByVIDSucceed(object sender, ChannelDetailInfo channelDetailInfo)
         {
-            _channelDetailInfo = channelDetailInfo;
+            // 之前的记录所发请求晚到时，其详情不属于当前记录，不予保存
+            if (channelDetailInfo == null || channelDetailInfo.VID == _historyRecordInfo.VID)
+            {
+                _channelDetailInfo = channelDetailInfo;
+            }
         }
 
         public ModeEnum Mode

@@ -77,12 +77,13 @@ namespace valvotec.sl.client.Controls
 
         /// <summary>
         /// Converts a pixel offset inside xTotalRect to a time and raises Seek. A zero total would
-        /// make every position zero, so nothing is raised. x is not clamped here; callers keep it
+        /// make every position zero, and an automatic total (before the player supplies one) has
+        /// no time at all, so nothing is raised. x is not clamped here; callers keep it
         /// within 0..ActualWidth where they need that.
         /// </summary>
         private void SeekInRect(double x)
         {
-            if (_durationTotal.TimeSpan.TotalSeconds == 0)
+            if (!_durationTotal.HasTimeSpan || _durationTotal.TimeSpan.TotalSeconds == 0)
             {
                 return;
             }
@@ -148,7 +149,7 @@ namespace valvotec.sl.client.Controls
             }
             // Clicks are ignored until a total duration is known, since SeekInRect could not map
             // them to a time.
-            if (_durationTotal.TimeSpan.TotalSeconds == 0)
+            if (!_durationTotal.HasTimeSpan || _durationTotal.TimeSpan.TotalSeconds == 0)
             {
                 return;
             }
@@ -166,7 +167,7 @@ namespace valvotec.sl.client.Controls
             {
                 return ;
             }
-            if (_durationTotal.TimeSpan.TotalSeconds == 0)
+            if (!_durationTotal.HasTimeSpan || _durationTotal.TimeSpan.TotalSeconds == 0)
             {
                 return;
             }
@@ -174,6 +175,8 @@ namespace valvotec.sl.client.Controls
             // even when the pointer leaves it, so the drag always ends and clears _isDragging.
             xDragerRect.CaptureMouse();
             _isDragging = true;
+            // 拖动中拉柄总在目标位置右侧 2 px（见 MouseMove），按下即照此放置，不移动就松开时定位不变
+            xDragerRect.SetValue(Canvas.LeftProperty, (double)xDragerRect.GetValue(Canvas.LeftProperty) + 2);
         }
 
         private void xDragerRect_MouseMove(object sender, MouseEventArgs e)
@@ -200,6 +203,11 @@ namespace valvotec.sl.client.Controls
         private void xDragerRect_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             xDragerRect.ReleaseMouseCapture();
+            // 没有在拖动（未按下、滑块不可用或总时长未知）时不定位
+            if (!_isDragging)
+            {
+                return;
+            }
             _isDragging = false;
             var left = (double)xDragerRect.GetValue(Canvas.LeftProperty) - 2;
             SeekInRect(left);
