@@ -381,9 +381,10 @@ namespace valvotec.sl.client
         {
             if (IsMute)
             {
-                // Unlike the other raisers, this call has no null check on SoundValueChanged and
-                // throws when no handler is attached.
-                SoundValueChanged(this, 0);
+                if (SoundValueChanged != null)
+                {
+                    SoundValueChanged(this, 0);
+                }
             }
             else
             {
@@ -551,6 +552,11 @@ namespace valvotec.sl.client
         /// </summary>
         void factoryForHistory_GetChannelDetailByVIDSucceed(object sender, ChannelDetailInfo channelDetailInfo)
         {
+            // A lookup that another channel has since replaced (Reset clears the record) is dropped.
+            if (_tempHistoryRecordInfo == null || _tempHistoryRecordInfo.VID != channelDetailInfo.VID)
+            {
+                return;
+            }
             _selectProgramIndex = 0;
             for (int i = 0; i < channelDetailInfo.ProgramInfos.Count; i++)
             {
@@ -690,8 +696,10 @@ namespace valvotec.sl.client
         {
             if (IsMute)
             {
-                // No null check here; raising the event with no subscriber throws.
-                SoundValueChanged(this, 0);
+                if (SoundValueChanged != null)
+                {
+                    SoundValueChanged(this, 0);
+                }
             }
             else
             {

@@ -122,8 +122,9 @@ namespace valvotec.sl.client
                                 LogManager.Ins.Log("DeltaDistance is not enough " + gesture.DeltaDistance);
                             }
                             // Stays out of None until the remaining finger lifts, so that finger
-                            // is not read as a new swipe.
-                            _currentState = TouchGestureState.DoubleFingerEnd;
+                            // is not read as a new swipe; when both lift in this frame it is idle.
+                            _currentState = (touchs[0].Action == TouchAction.Up && touchs[1].Action == TouchAction.Up)
+                                ? TouchGestureState.None : TouchGestureState.DoubleFingerEnd;
                         }
                     }
                     break;

@@ -167,13 +167,11 @@ namespace valvotec.sl.client
             {
                 case SingleFingerGestureEventArgs.SingleFingerGestureDrirection.Left:
                     {
-                        // The conditions are joined with ||, so the Left branch runs whenever any
-                        // one of them holds. In practice it runs whenever the recommended or
-                        // history panel is collapsed or the hot panel is showing. It re-shows the
-                        // panel that matches the bar's current type, and falls back to Recommand
-                        // when the bar is on None.
-                        if (xWelcomeContent.Visibility == Visibility.Collapsed || xHotContent.Visibility == Visibility.Visible
-                            || xHistroryContent.Visibility == Visibility.Collapsed || xFavContent.Visibility == Visibility.Collapsed)
+                        // Left acts only when no panel is showing. It re-shows the panel that
+                        // matches the bar's current type, and falls back to Recommand when the
+                        // bar is on None.
+                        if (xWelcomeContent.Visibility == Visibility.Collapsed && xHotContent.Visibility == Visibility.Collapsed
+                            && xHistroryContent.Visibility == Visibility.Collapsed && xFavContent.Visibility == Visibility.Collapsed)
                         {
                             if (xWelcomeBar.WelcomeType == WelcomeBar.WelcomeTypeEnum.None)
                             {

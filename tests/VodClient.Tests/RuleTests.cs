@@ -152,5 +152,35 @@ namespace VodClient.Tests
             var colour = util.ToColor("#66EDB607");
             Assert.Equal(new byte[] { 0x66, 0xED, 0xB6, 0x07 }, new[] { colour.A, colour.R, colour.G, colour.B });
         }
+
+        [Fact]
+        public void WelcomePanel_LeftSwipeKeepsAnOpenHotPanel()
+        {
+            using (Session s = new Session())
+            {
+                s.Click("Button xHotButton");
+                s.Click("Button xCloseButton \"X\"");
+                s.Click("Button \"电视剧\"");
+                s.Do("swipe left");
+                Assert.Contains("\"电视剧\"", s.Line("TextBlock xHotTypeText"));
+            }
+        }
+
+        [Fact]
+        public void TouchGesture_ASwipeCountsAfterAPinchWhoseFingersLiftTogether()
+        {
+            using (new Session())
+            {
+                TouchGesture gesture = new TouchGesture(Application.Current.RootVisual);
+                List<string> seen = new List<string>();
+                gesture.SingleFingerGesture += (sender, e) => seen.Add(e.Direction.ToString());
+                gesture.DoubleFingerZoomGesture += (sender, e) => seen.Add(e.Direction.ToString());
+                Plugin.Touch((1, 400, 400, TouchAction.Down), (2, 600, 400, TouchAction.Down));
+                Plugin.Touch((1, 300, 400, TouchAction.Up), (2, 700, 400, TouchAction.Up));
+                Plugin.Touch((1, 500, 400, TouchAction.Down));
+                Plugin.Touch((1, 300, 400, TouchAction.Up));
+                Assert.Equal(new[] { "ZoomOut", "Left" }, seen);
+            }
+        }
     }
 }
