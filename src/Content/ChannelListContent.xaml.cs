@@ -262,6 +262,8 @@ namespace valvotec.sl.client.Content {
             //判断如果参数更新，那么就把页数等初始化
             if (_is_Update) {
                 InitVariables();
+                // 请求也从第 0 页开始，与上面复位的页号一致
+                page_index = _page_index;
             }
             LogManager.Ins.Log("ChanenlListContent StartInitData " + page_index);
             // Old cells are removed before the rows and columns are rebuilt for the current
@@ -313,8 +315,8 @@ namespace valvotec.sl.client.Content {
                     return;
                 }
                 _channel_count = cis.Count;
-                // For example, 20 favourites at capacity 8 give 20/8 + 1 = 3 pages.
-                _page_count = (cis.Count / (_xCount * _yCount)) + 1;
+                // Ceiling division: 20 favourites at capacity 8 give 3 pages, and 16 give 2.
+                _page_count = (cis.Count + (_xCount * _yCount) - 1) / (_xCount * _yCount);
                 // Page 2 at capacity 8 covers 16 up to 24. The end is clamped to 20, which leaves
                 // 4 items.
                 int cisStartIndex = page_index * (_xCount * (_yCount));
@@ -403,10 +405,12 @@ namespace valvotec.sl.client.Content {
 
         private void channelFactory_GetChannelsByListFailed(object sender, Exception exc) {
             LogManager.Ins.Log("ChanenlListContent channelFactory_GetChannelsByListFailed " + exc);
+            SetFlower(Flower.DataState.Fail);
         }
 
         private void channelFactory_GetChannelsBySearchFailed(object sender, Exception exc) {
             LogManager.Ins.Log("ChanenlListContent channelFactory_GetChannelsBySearchFailed " + exc);
+            SetFlower(Flower.DataState.Fail);
         }
         
         private void SetFlower(valvotec.sl.client.Controls.Flower.DataState dataState) {

@@ -83,9 +83,9 @@ namespace valvotec.sl.client.Content
                 base.Visibility = value;
 
                 LoadDataAndEvent();
-                // The page count and slider range are recomputed only when the row count differs
-                // from the last layout, so a reopen at the same size keeps the old page count even
-                // if the history length changed.
+                // The remembered row count is dropped, so the page count and slider range are
+                // recomputed for the reloaded history even when the size is unchanged.
+                _yOldCount = 0;
                 InitDataToContent();
                 _pageIndex = 0;
                 xPageSlider.Value = 0;
@@ -159,8 +159,8 @@ namespace valvotec.sl.client.Content
             // Rows that fit: 68 pixels go to the panel's top and bottom margins of 34 each, then
             // one row per 34 pixels. For example, a height of 420 gives (420 - 68) / 34 = 10 rows.
             _yCount = (int)(xHistoryBorder.ActualHeight - 68) / 34;
-            // When the row count is unchanged, the list emptied above is not rebuilt here, so the
-            // panel stays empty until ShowData runs again.
+            // When the row count is unchanged, the list emptied above is rebuilt on the current
+            // page by the else branch below.
             if (_yCount > 0 && _yCount != _yOldCount)
             {
                 // Ceiling division. For example, 23 records with 10 rows give 3 pages, and 20
@@ -185,8 +185,12 @@ namespace valvotec.sl.client.Content
 
                 ShowData();
             }
+            else if (_yCount > 0)
+            {
+                ShowData();
+            }
             // This is stored even when the new count is zero, so a later return to the same usable
-            // size can still match the old count and skip the rebuild.
+            // size can still match the old count and skip the page recount.
             _yOldCount = _yCount;
         }
 
@@ -198,9 +202,9 @@ namespace valvotec.sl.client.Content
         private void ShowData()
         {
             Log.LogManager.Ins.Log("HistroryContent 开始显示数据");
-            // The pager is shown first and hidden again only on the empty path below. A single
-            // page keeps it visible even though InitDataToContent collapsed it.
-            xPageSliderGrid.Visibility = Visibility.Visible;
+            // The pager is shown only for more than one page, and hidden again on the empty path
+            // below.
+            xPageSliderGrid.Visibility = _pageCount > 1 ? Visibility.Visible : Visibility.Collapsed;
 
             if (_historyRecords == null || _historyRecords.Count == 0)
             {

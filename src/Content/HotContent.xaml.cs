@@ -41,6 +41,10 @@ namespace valvotec.sl.client.Content
         /// 热门类型 1 - 电影 2 - 电视剧 3 - 动漫 4 - 综艺 5 - 体育 6 - 资讯 7 - 游戏
         /// </summary>
         private int _hot_type = 1;
+        /// <summary>
+        /// 最近一次请求的工厂，新请求发出时取消它
+        /// </summary>
+        private ChannelFactory _channelFactory;
 
         public HotContent()
         {
@@ -128,9 +132,9 @@ namespace valvotec.sl.client.Content
                 LogManager.Ins.DebugLog("页面还没有加载完成，不能开始初始化数据");
                 return;
             }
-            // Zero rows means no size has been measured yet, so no request is made. A negative
-            // count is not rejected here.
-            if (_yCount == 0)
+            // Zero rows means no size has been measured yet, and a negative count means the panel
+            // is shorter than its header, so no request is made.
+            if (_yCount <= 0)
             {
                 LogManager.Ins.DebugLog("页面数据表格容量为0，不能开始初始化数据");
                 return;
@@ -138,13 +142,18 @@ namespace valvotec.sl.client.Content
             LogManager.Ins.Log("ChanenlListContent StartInitData");
             try
             {
-                // A new factory with its own handlers is created on every call. Overlapping
-                // requests are not cancelled, so the last one to succeed fills the panel.
+                // A new factory with its own handlers is created on every call. The previous
+                // request is cancelled, so only the latest one can fill the panel.
                 ChannelFactory channelFactory = new ChannelFactory();
                 channelFactory.GetChannelsByRankSucceed += new ChannelFactory.GetChannelsByRankSucceedEventHandler(channelFactory_GetChannelsByRankSucceed);
                 channelFactory.GetChannelsByRankFailed += new ChannelFactory.GetChannelsByRankFailedEventHandler(channelFactory_GetChannelsByRankFailed);
                 // Asks for at most one channel per visible row in the chosen category.
                 channelFactory.GetChannelsByRankAsync(_hot_type, _yCount);
+                if (_channelFactory != null)
+                {
+                    _channelFactory.Cancel();
+                }
+                _channelFactory = channelFactory;
             }
             catch (Exception exc)
             {

@@ -31,8 +31,8 @@ namespace valvotec.sl.client.Content
         }
 
         /// <summary>
-        /// A channel only sets the value. Without a channel this builds the five stars and picks
-        /// the selection mode.
+        /// A channel sets the value. The five stars and the selection mode are built on the first
+        /// call only, with or without a channel.
         /// </summary>
         private void SetRate(Entity.ChannelInfo channelInfo)
         {
@@ -42,7 +42,7 @@ namespace valvotec.sl.client.Content
                 xRating.Value = channelInfo.Mark*0.1;
                 channelInfo = null;
             }
-            else
+            if (xRating.Items.Count == 0)
             {
                 // Order matters: the first label goes on the first star, so tooltips run from
                 // worst to best.

@@ -34,9 +34,8 @@ namespace valvotec.sl.client.Content
         }
 
         /// <summary>
-        /// With a channel, this only sets the score and returns; the five level items are added
-        /// only when the channel is null. Each null call, including the one from Loaded, appends
-        /// another five items.
+        /// With a channel, this sets the score. The five level items are added on the first call
+        /// only, with or without a channel.
         /// </summary>
         private void SetRate(ChannelInfo channelInfo)
         {
@@ -46,6 +45,9 @@ namespace valvotec.sl.client.Content
                 // example, a Mark of 7 gives 0.7.
                 xRating.Value = channelInfo.Mark * 0.1;
                 channelInfo = null;
+            }
+            if (xRating.Items.Count > 0)
+            {
                 return;
             }
             string[] starlevel = { "差", "不好", "一般", "好", "很好" };

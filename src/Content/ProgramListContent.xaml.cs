@@ -101,9 +101,8 @@ namespace valvotec.sl.client.Content
             if (_xCount == 0)
                 _xCount = 1;
  
-            // Always one row more than full rows: 10 buttons in 5 columns gives 3 rows, 11 gives 3
-            // as well.
-            _yCount = _countButtons / _xCount + 1;
+            // Ceiling division: 10 buttons in 5 columns give 2 rows, 11 give 3.
+            _yCount = (_countButtons + _xCount - 1) / _xCount;
 
             LogManager.Ins.Log("_xCount:" + _xCount + " _yCount" + _yCount);
         }
@@ -155,10 +154,18 @@ namespace valvotec.sl.client.Content
                 LogManager.Ins.DebugLog("页面还没有加载完成，不能开始初始化数据");
                 return;
             }
+            // 还没有节目详情（如只是大小改变）时没有按钮可建
+            if (_channelDetailInfo == null)
+            {
+                return;
+            }
             LogManager.Ins.Log("执行InitProgramInfos()成功");
 
             xGridContent.Children.Clear();
 
+            // The title width is worked out for these titles before GetButtons gives it to each
+            // button.
+            SetxCountAndyCount(_channelDetailInfo);
             // Fresh buttons each time, so Click handlers below are never attached twice to one
             // button.
             List<Button> buttons = GetButtons();

@@ -97,6 +97,9 @@ namespace valvotec.sl.client.Content
             // Removes the design-time items from the markup; the grid stays empty until the first
             // successful load.
             xChannelListGrid.Children.Clear();
+            // A size that arrived before Loaded was skipped by StartInitData, so the load starts
+            // here.
+            StartInitData();
         }
 
         void xChannelDetailContent_ChannelPlayClick(object sender, ChannelInfo channelInfo)
@@ -171,8 +174,8 @@ namespace valvotec.sl.client.Content
 
             try
             {
-                // Each request subscribes a new factory to the same handlers. When several
-                // requests are in flight, whichever succeeds last decides what the grid shows.
+                // Each request subscribes a new factory to the same handlers. The previous request
+                // is cancelled, so only the latest one can fill the grid.
                 ChannelFactory factory = new ChannelFactory();
                 factory.GetChannelsByRankSucceed += new ChannelFactory.GetChannelsByRankSucceedEventHandler(channelFactory_GetChannelsByRankSucceed);
                 factory.GetChannelsByRankFailed += new ChannelFactory.GetChannelsByRankFailedEventHandler(channelFactory_GetChannelsByRankFailed);
@@ -180,6 +183,8 @@ namespace valvotec.sl.client.Content
                 // The page size sent is the current capacity, so the reply should fit the grid
                 // built by SetGrid.
                 factory.GetChannelsByRankAsync(_selectType, _page_capacity);
+                _channelFactory.Cancel();
+                _channelFactory = factory;
             }
             catch (Exception exp)
             {
