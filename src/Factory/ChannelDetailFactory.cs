@@ -4,6 +4,7 @@ using System.Net;
 using System.Windows.Threading;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 using valvotec.sl.client.Entity;
 
 namespace valvotec.sl.client.Factory
@@ -30,8 +31,7 @@ namespace valvotec.sl.client.Factory
         public ChannelDetailFactory()
         {
             _timer = new DispatcherTimer();
-            // The interval is fixed here from the value at construction. Setting Timeout later
-            // does not change it.
+            // 初始间隔；每次请求开始时再按当时的 Timeout 重设。
             _timer.Interval = new TimeSpan(0, 0, _timeout);
 
             _timer.Tick += new EventHandler(timer_Tick);
@@ -87,6 +87,7 @@ namespace valvotec.sl.client.Factory
             _client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(client_DownloadStringCompleted);
             _client.DownloadStringAsync(new Uri(url, UriKind.Absolute));
 
+            _timer.Interval = new TimeSpan(0, 0, _timeout);
             _timer.Start();
         }
 
@@ -111,7 +112,9 @@ namespace valvotec.sl.client.Factory
             }
             finally
             {
-                Cancel();
+                // 只清理本次请求：处理方法里若已发起新请求，_client 已换成新的，不能取消它。
+                if (sender == _client)
+                    Cancel();
             }
         }
 
@@ -135,6 +138,7 @@ namespace valvotec.sl.client.Factory
                         int vid = 0;
                         string title = "";
                         string title_ = "";
+                        string playlink_ = "";//各集的播放地址
                         string playlink = "";
                         int type = 0;
                         string imgurl = "";
@@ -171,11 +175,9 @@ namespace valvotec.sl.client.Factory
                                         // empty "video" element yields the end tag's empty value.
                                         title_ = reader.GetAttribute("title");
                                         reader.Read();
-                                        // The shared playlink variable is overwritten here. The
-                                        // title's own playlink is whatever was read last, from the
-                                        // episode list or a later "playlink" element.
-                                        playlink = reader.Value;
-                                        programInfoList.Add(new ProgramInfo(vid, title_, playlink));
+                                        // 各集的地址另存，不覆盖影片自己的 playlink。
+                                        playlink_ = reader.Value;
+                                        programInfoList.Add(new ProgramInfo(vid, title_, playlink_));
                                     }
 
                                     if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "video_list")
@@ -231,9 +233,8 @@ namespace valvotec.sl.client.Factory
                                         note = reader.Value;
                                         break;
                                     case "mark":
-                                        // double.Parse uses the current culture, so a decimal
-                                        // point may fail to parse where the culture uses a comma.
-                                        mark = double.Parse(reader.Value);
+                                        // 服务器用小数点，按固定区域解析，不随当前区域而变。
+                                        mark = double.Parse(reader.Value, CultureInfo.InvariantCulture);
                                         break;
                                     case "bitrate":
                                         bitrate = int.Parse(reader.Value);
@@ -274,7 +275,7 @@ namespace valvotec.sl.client.Factory
                                         }
                                         break;
                                     case "duration":
-                                        duration = double.Parse(reader.Value);
+                                        duration = double.Parse(reader.Value, CultureInfo.InvariantCulture);
                                         break;
                                     case "content":
                                         content = reader.Value;

@@ -80,8 +80,10 @@ namespace valvotec.sl.client.Factory
             // appended to the DAC URL.
             string logurl = util.Encode("logname=TQD&uid=" + uid_.ToString() + "&sendtime=" + DateTime.Now.ToString(), "valvotec");
 
-            // Each call makes a new timer without stopping the old one, and _totalTimer is never
-            // reset here. Repeated calls add more ticks per second to the same count.
+            // 再次调用时先停掉上一个计时器，并从零重新计数。
+            if (_timer != null)
+                _timer.Stop();
+            _totalTimer = 0;
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1);
             _timer.Tick += new EventHandler(timer_Tick);
@@ -117,20 +119,24 @@ namespace valvotec.sl.client.Factory
 
             Cancel();
 
+            // 停留时间已上报，计时到此为止。
+            if (_timer != null)
+                _timer.Stop();
+
             _clientTC = new WebClient();
             _clientTC.DownloadStringAsync(new Uri(valvotec.sl.client.util._DACUrl + logurl, UriKind.RelativeOrAbsolute));
             _clientTC.DownloadStringCompleted += new DownloadStringCompletedEventHandler(client_DownloadStringCompleted);
         }
 
         /// <summary>
-        /// Logs e.Error whether the request succeeded or failed, so a success writes "DAC Error:"
-        /// with an empty error.
+        /// 只在请求失败时记录 e.Error。
         /// </summary>
         void client_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             try
             {
-                Log.LogManager.Ins.Log("DAC Error:" + e.Error);
+                if (e.Error != null)
+                    Log.LogManager.Ins.Log("DAC Error:" + e.Error);
             }
             catch (Exception exc)
             {

@@ -239,7 +239,7 @@ namespace valvotec.sl.client.Factory
                             // A line with too few fields, or with any numeric or boolean field
                             // that fails to parse, is skipped with a log entry and does not fail
                             // the whole read.
-                            if (strTemp.Length < 22)
+                            if (strTemp.Length < 23)
                             {
                                 LogManager.Ins.DebugLog("strTemp.Length的个数为" + strTemp.Length);
                                 continue;

@@ -94,8 +94,9 @@ namespace valvotec.sl.client.Factory
             }
             finally
             {
-                // The client is released after every completion, whether it succeeded or failed.
-                Cancel();
+                // 只清理本次请求：处理方法里若已发起新请求，_client 已换成新的，不能取消它。
+                if (sender == _client)
+                    Cancel();
             }
         }
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Collections.Generic;
 using valvotec.sl.client.Entity;
 using System.Windows.Threading;
 using System.Xml;
@@ -13,7 +14,7 @@ namespace valvotec.sl.client.Factory
     public class TypeFactory
     {
         public delegate void GetTypesTimeoutEventHandler(object sender);
-        public delegate void GetTypesSucceedEventHandler(object sender, TypeInfo typeInfo);
+        public delegate void GetTypesSucceedEventHandler(object sender, List<TypeInfo> typeInfos);
         public delegate void GetTypesFailedEventHandler(object sender, Exception exc);
 
         /// <summary>
@@ -125,9 +126,9 @@ namespace valvotec.sl.client.Factory
 
                 // e.Result throws on a network error or cancellation, which lands in the catch as
                 // a failure.
-                TypeInfo ti = AnalysisXML(e.Result);
+                List<TypeInfo> ti = AnalysisXML(e.Result);
                
-                // May pass null if the response holds no complete type element.
+                // 回复中没有完整的 type 元素时为空列表。
                 if (GetTypesSucceed != null)
                 {
                     GetTypesSucceed(this, ti);
@@ -142,8 +143,10 @@ namespace valvotec.sl.client.Factory
             }
             finally
             {
-                // Stops the timeout timer, so it cannot fire after completion.
-                Cancel();
+                // 只清理本次请求：处理方法里若已发起新请求，_client 已换成新的，不能取消它。
+                // 否则停掉超时计时器，使其在完成后不再触发。
+                if (sender == _client)
+                    Cancel();
             }
         }
 
@@ -152,12 +155,12 @@ namespace valvotec.sl.client.Factory
         /// </summary>
         /// <param name="result">接收到的结果</param>
         /// <returns></returns>
-        private TypeInfo AnalysisXML(string result)
+        private List<TypeInfo> AnalysisXML(string result)
         {
             XmlReader xr = XmlReader.Create(new StringReader(result));
 
-            TypeInfo ti = null;
-            // Every type element overwrites the previous one, so only the last is returned.
+            // 每个 type 元素加入一项，按回复中的顺序。
+            List<TypeInfo> ti = new List<TypeInfo>();
             while (xr.Read())
             {
                 if (xr.NodeType == XmlNodeType.Element && xr.Name == "type")
@@ -190,7 +193,7 @@ namespace valvotec.sl.client.Factory
                         if (xr.NodeType == XmlNodeType.EndElement && xr.Name == "type")
                         {
                             // Missing tid or count stay 0 and a missing name stays empty.
-                            ti = new TypeInfo(typeid, typeName, count);
+                            ti.Add(new TypeInfo(typeid, typeName, count));
                             break;
                         }
                     }

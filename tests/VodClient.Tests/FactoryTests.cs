@@ -14,18 +14,82 @@ namespace VodClient.Tests
     public class FactoryTests
     {
         [Fact]
-        public void TypeFactory_GetTypesAsyncGivesTheLastTypeOfTheReply()
+        public void TypeFactory_GetTypesAsyncGivesEveryTypeOfTheReply()
         {
             using (new Session())
             {
-                TypeInfo got = null;
+                List<TypeInfo> got = null;
                 TypeFactory factory = new TypeFactory();
-                factory.GetTypesSucceed += (sender, typeInfo) => got = typeInfo;
+                factory.GetTypesSucceed += (sender, typeInfos) => got = typeInfos;
                 factory.GetTypesAsync();
                 Plugin.RunUntilIdle();
-                Assert.Equal(7, got.TypeID);
-                Assert.Equal("游戏", got.TypeName);
-                Assert.Equal(4, got.TypeCount);
+                Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, got.Select(t => t.TypeID));
+                Assert.Equal("电影", got[0].TypeName);
+                Assert.Equal("游戏", got[6].TypeName);
+                Assert.Equal(4, got[6].TypeCount);
+            }
+        }
+
+        [Fact]
+        public void Factories_ARequestStartedFromTheSucceedHandlerStillReportsBack()
+        {
+            using (new Session())
+            {
+                // 各工厂在第一次成功的处理方法里再发起一次请求，两次都应报回
+                List<string> got = new List<string>();
+                TypeFactory types = new TypeFactory();
+                types.GetTypesSucceed += (sender, typeInfos) =>
+                {
+                    got.Add("types");
+                    if (got.Count(g => g == "types") == 1)
+                        types.GetTypesAsync();
+                };
+                types.GetTypesAsync();
+                TagFactory tags = new TagFactory();
+                tags.GetTagsSucceed += (sender, tagInfos) =>
+                {
+                    got.Add("tags " + tagInfos[0].Dimension);
+                    if (tagInfos[0].Dimension == "area")
+                        tags.GetTagsAsync(2, "year");
+                };
+                tags.GetTagsAsync(2, "area");
+                ChannelDetailFactory detail = new ChannelDetailFactory();
+                detail.GetChannelDetailByVIDSucceed += (sender, info) =>
+                {
+                    got.Add("detail " + info.VID);
+                    if (info.VID == 3)
+                        detail.GetChannelDetailAsync(13);
+                };
+                detail.GetChannelDetailAsync(3);
+                ImageInfoFactory images = new ImageInfoFactory();
+                images.GetImageInfo += (sender, imageInfos) =>
+                {
+                    got.Add("images");
+                    if (got.Count(g => g == "images") == 1)
+                        images.GetImageInfos();
+                };
+                images.GetImageInfos();
+                Plugin.RunUntilIdle();
+                Assert.Equal(new[] { "detail 13", "detail 3", "images", "images", "tags area", "tags year", "types", "types" }, got.OrderBy(g => g, StringComparer.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void DACFactory_AStartedAgainCountsTheStayTimeFromTheNewStart()
+        {
+            using (new Session())
+            {
+                int from = Vod.Server.Reports.Count;
+                DACFactory factory = new DACFactory();
+                factory.DACTQD();
+                Plugin.Advance(TimeSpan.FromSeconds(3));
+                factory.DACTQD();
+                Plugin.Advance(TimeSpan.FromSeconds(5));
+                factory.DACTC();
+                Plugin.RunUntilIdle();
+                var tc = Vod.Reports("TC", from);
+                Assert.Single(tc);
+                Assert.Equal("5", tc[0]["staytime"]);
             }
         }
 

@@ -64,7 +64,8 @@ namespace VodClient.Tests
             {
                 lines = sr.ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).ToArray();
             }
-            WriteFile("HistoryRecordFile.txt", lines[0], lines[1].Replace("|||||800|||||", "|||||八百|||||"), "False|||||3|||||短");
+            string cut = string.Join("|||||", lines[1].Split("|||||").Take(22));
+            WriteFile("HistoryRecordFile.txt", lines[0], lines[1].Replace("|||||800|||||", "|||||八百|||||"), "False|||||3|||||短", cut);
             Assert.Equal(new[] { 1 }, factory.GetHistoryRecords(true).Select(r => r.VID));
         }
 
