@@ -93,7 +93,7 @@ namespace valvotec.sl.client
 		}
 
 		/// <summary>
-		/// Collapses every child view first so that exactly one view is visible afterwards, and the
+		/// Collapses every child view first so that at most one view is visible afterwards, and the
 		/// close button is always shown.
 		/// </summary>
 		private void InitElement()
@@ -148,21 +148,20 @@ namespace valvotec.sl.client
 		/// </summary>
 		private void SetAddFav()
 		{
-			FavourFactory favourFactory = new FavourFactory();
-			List<valvotec.sl.client.Entity.ChannelInfo> favours = favourFactory.GetFavours();
-			bool flag = false;
+			List<valvotec.sl.client.Entity.ChannelInfo> favours = (new FavourFactory()).GetFavours();
+			bool isAdded = false;
 			foreach (valvotec.sl.client.Entity.ChannelInfo channelInfo in favours)
 			{
 				if (channelInfo.VID != this._channelInfo.VID)
 				{
 				    continue;
 				}
-				flag = true;
+				isAdded = true;
 				break;
 			}
 			(new AddFavDialog()
 			{
-				IsAdded = flag,
+				IsAdded = isAdded,
 				ChannelInfo = this._channelInfo
 			}).Show();
 		}

@@ -38,7 +38,7 @@ namespace valvotec.sl.client
 
         public delegate void FavClickEvnetHandler(object sender, ChannelDetailInfo channelDetailInfo);
 
-        public delegate void SoundValueChangedEventHandler(object sender, double v);
+        public delegate void SoundValueChangedEventHandler(object sender, double volume);
 
         public delegate void ControlPlayEventHandler(object sender);
 
@@ -48,7 +48,7 @@ namespace valvotec.sl.client
 
         public delegate void SeekEventHandler(object sender, TimeSpan position);
 
-        public delegate void BrightValueChangedEventHandler(object sender, double b);
+        public delegate void BrightValueChangedEventHandler(object sender, double brightness);
 
         public event ChannelDetailPlayClickEventHandler ChannelDetailPlayClick;
         public event FullScreenEventHandler FullScreenChange;
@@ -130,8 +130,7 @@ namespace valvotec.sl.client
 
         /// <summary>
         /// Resumes a history entry. The record is kept in _tempHistoryRecordInfo so the success
-        /// handler can find the saved episode by title, and the position text starts at the saved
-        /// position.
+        /// handler can find the saved episode by title.
         /// </summary>
         public void SetHistoryRecord(HistoryRecordInfo historyRecordInfo)
         {
@@ -228,14 +227,13 @@ namespace valvotec.sl.client
             // The position text has the form "hh:mm:ss / hh:mm:ss", so splitting on '/' leaves the
             // played time in the first part. For example "00:12:30 / 01:40:00" saves 750 seconds;
             // the trailing space is accepted by TimeSpan.Parse.
-            String[] tempPositions = xPositionText.Text.ToString().Split(new char[] { '/' });
+            String[] tempPositions = xPositionText.Text.Split(new char[] { '/' });
             LogManager.Ins.Log("保存电影观看记录");
             // The position is read into tempPositions before this reset to zero, so the saved
             // value is still the played time.
             SetPlayerPostions(new Duration(), new TimeSpan(), new TimeSpan());
             HistoryRecordFactory factory = new HistoryRecordFactory();
-            double currentPostion = 0;
-            currentPostion = TimeSpan.Parse(tempPositions[0]).TotalSeconds;
+            double currentPostion = TimeSpan.Parse(tempPositions[0]).TotalSeconds;
             bool isHasSubPro = false;
             string programTitle = "";
             // The Count check runs before the null check on ProgramInfos, so a null ProgramInfos
@@ -653,7 +651,7 @@ namespace valvotec.sl.client
         {
             get
             {
-                // Before the template parts exist the panel reports unmuted.
+                // Before InitializeComponent has set the named fields the panel reports unmuted.
                 if (xMuteButton == null)
                 {
                     return false;
@@ -775,10 +773,10 @@ namespace valvotec.sl.client
             {
                 return;
             }
-            Slider temp = (sender as Slider);
+            Slider slider = (sender as Slider);
             // The slider is disabled while the key is handled, so arrow keys change the value only
             // through the Shift-modified steps below.
-            temp.IsEnabled = false;
+            slider.IsEnabled = false;
             switch (e.Key)
             {
                 case Key.Right:
@@ -786,10 +784,10 @@ namespace valvotec.sl.client
                     if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
                     {
                         // The value is moved one SmallChange and clamped to the slider range.
-                        temp.Value += temp.SmallChange;
-                        if (temp.Value > temp.Maximum)
+                        slider.Value += slider.SmallChange;
+                        if (slider.Value > slider.Maximum)
                         {
-                            temp.Value = temp.Maximum;
+                            slider.Value = slider.Maximum;
                         }
                     }
                     break;
@@ -797,15 +795,15 @@ namespace valvotec.sl.client
                 case Key.Down:
                     if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
                     {
-                        temp.Value -= temp.SmallChange;
-                        if (temp.Value < temp.Minimum)
+                        slider.Value -= slider.SmallChange;
+                        if (slider.Value < slider.Minimum)
                         {
-                            temp.Value = temp.Minimum;
+                            slider.Value = slider.Minimum;
                         }
                     }
                     break;
             }
-            temp.IsEnabled = true;
+            slider.IsEnabled = true;
         }
 
         private void xBrightSlide_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

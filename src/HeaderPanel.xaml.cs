@@ -65,7 +65,7 @@ namespace valvotec.sl.client
             set 
             {
                 _currentType = value;
-                // Setting this is the only path that refreshes the compact icon; Enter and click
+                // Setting this or Mode refreshes the compact icon; Enter and click
                 // write the field directly and skip the refresh.
                 SetContentMode();
             }
@@ -118,40 +118,40 @@ namespace valvotec.sl.client
         /// <param name="e"></param>
         private void HeaderButton_MouseEnter(object sender, MouseEventArgs e)
         {
-            Controls.HeaderButton hb = sender as Controls.HeaderButton;
-            double width = 0;
+            Controls.HeaderButton headerButton = sender as Controls.HeaderButton;
+            double targetLeft = 0;
 
 
             // The slide target is the button's left edge, column index times one seventh of
             // xFullGrid's width, e.g. 700 wide and 体育 (column 4) gives 400. These strings must
-            // match TypeName in the XAML; any other name leaves width 0 and slides to the first
+            // match TypeName in the XAML; any other name leaves targetLeft 0 and slides to the first
             // column.
-            switch (hb.TypeName)
+            switch (headerButton.TypeName)
             {
                 case ("电影"):
-                    width = 0;
+                    targetLeft = 0;
                     break;
                 case ("电视剧"):
-                    width = xFullGrid.ActualWidth / 7 * (1);
+                    targetLeft = xFullGrid.ActualWidth / 7 * (1);
                     break;
                 case ("动漫"):
-                    width = xFullGrid.ActualWidth / 7 * (2);
+                    targetLeft = xFullGrid.ActualWidth / 7 * (2);
                     break;
                 case ("综艺"):
-                    width = xFullGrid.ActualWidth / 7 * (3);
+                    targetLeft = xFullGrid.ActualWidth / 7 * (3);
                     break;
                 case ("体育"):
-                    width = xFullGrid.ActualWidth / 7 * (4);
+                    targetLeft = xFullGrid.ActualWidth / 7 * (4);
                     break;
                 case ("资讯"):
-                    width = xFullGrid.ActualWidth / 7 * (5);
+                    targetLeft = xFullGrid.ActualWidth / 7 * (5);
                     break;
                 case ("游戏"):
-                    width = xFullGrid.ActualWidth / 7 * (6);
+                    targetLeft = xFullGrid.ActualWidth / 7 * (6);
                     break;
             }
-            // A null sender (not a HeaderButton) would throw at hb.TypeName above.
-            SetNarCarSport(width);
+            // A null sender (not a HeaderButton) would throw at headerButton.TypeName above.
+            SetNarCarSport(targetLeft);
         }
 
         /// <summary>

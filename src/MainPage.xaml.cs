@@ -327,17 +327,17 @@ namespace valvotec.sl.client
             xMediaElement.Position = position;
         }
 
-        void xControlPanel_SoundValueChanged(object sender, double v)
+        void xControlPanel_SoundValueChanged(object sender, double volume)
         {
-            xMediaElement.Volume = v;
+            xMediaElement.Volume = volume;
         }
 
         /// <summary>
         /// 亮度 1 为原亮度，越小遮罩越暗
         /// </summary>
-        void xControlPanel_BrightValueChanged(object sender, double b)
+        void xControlPanel_BrightValueChanged(object sender, double brightness)
         {
-            xBrightRect.Opacity = 1 - b;
+            xBrightRect.Opacity = 1 - brightness;
         }
         #endregion
 

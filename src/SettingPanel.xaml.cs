@@ -26,12 +26,12 @@ namespace valvotec.sl.client
         public event BackGroundChangeClickEventHandler BackGroundChangeClick;
 
         /// <summary>
-        /// 屏保点击事件
+        /// 切换动态效果事件
         /// </summary>
         /// <param name="sender">事件来源</param>
         public delegate void EffectSwitchEventHandler(object sender);
         /// <summary>
-        /// 屏保点击事件
+        /// 切换动态效果事件
         /// </summary>
         public event EffectSwitchEventHandler EffectSwitch;
 

@@ -52,36 +52,36 @@ namespace valvotec.sl.client
                 // Screen Y grows downward, so the sign is flipped to make a finger moving up give
                 // a positive angle for Atan2.
                 var deltaY = -(_to.Position.Y - _from.Position.Y);
-                // Atan2 returns radians in (-pi, pi]; each of the eight directions owns a pi/4
+                // Atan2 returns radians in [-pi, pi]; each of the eight directions owns a pi/4
                 // sector centred on its axis, e.g. 0.5 rad falls in (pi/8, 3pi/8] and is RightUp.
-                var direction = Math.Atan2(deltaY, deltaX);
-                if (direction > -7 * Math.PI / 8 && direction <= -5 * Math.PI / 8)
+                var angle = Math.Atan2(deltaY, deltaX);
+                if (angle > -7 * Math.PI / 8 && angle <= -5 * Math.PI / 8)
                 {
                     return SingleFingerGestureDrirection.LeftDown;
                 }
-                else if (direction > -5 * Math.PI / 8 && direction <= -3 * Math.PI / 8)
+                else if (angle > -5 * Math.PI / 8 && angle <= -3 * Math.PI / 8)
                 {
                     return SingleFingerGestureDrirection.Down;
                 }
-                else if (direction > -3 * Math.PI / 8 && direction <= -Math.PI / 8)
+                else if (angle > -3 * Math.PI / 8 && angle <= -Math.PI / 8)
                 {
                     return SingleFingerGestureDrirection.RightDown;
                 }
-                else if (direction > -Math.PI / 8 && direction <= Math.PI / 8)
+                else if (angle > -Math.PI / 8 && angle <= Math.PI / 8)
                 {
-                    // A purely horizontal swipe, or from equal to to (Atan2(0,0) is 0), lands
+                    // A purely rightward horizontal swipe, or from equal to to (Atan2(0,0) is 0), lands
                     // here.
                     return SingleFingerGestureDrirection.Right;
                 }
-                else if (direction > Math.PI / 8 && direction <= 3 * Math.PI / 8)
+                else if (angle > Math.PI / 8 && angle <= 3 * Math.PI / 8)
                 {
                     return SingleFingerGestureDrirection.RightUp;
                 }
-                else if (direction > 3 * Math.PI / 8 && direction <= 5 * Math.PI / 8)
+                else if (angle > 3 * Math.PI / 8 && angle <= 5 * Math.PI / 8)
                 {
                     return SingleFingerGestureDrirection.Up;
                 }
-                else if (direction > 5 * Math.PI / 8 && direction <= 7 * Math.PI / 8)
+                else if (angle > 5 * Math.PI / 8 && angle <= 7 * Math.PI / 8)
                 {
                     return SingleFingerGestureDrirection.LeftUp;
                 }

@@ -15,7 +15,6 @@ namespace valvotec.sl.client
 
         public void SetItems()
         {
-            Style style;
             foreach (StaticResourceItem item in items)
             {
                 // A failure on one item is swallowed so the remaining elements still get their
@@ -24,8 +23,7 @@ namespace valvotec.sl.client
                 {
                     // The style is looked up again by key, so a swapped dictionary supplies its
                     // new Style. A value that is not a Style yields null.
-                    style = App.Current.Resources[item.resource] as Style;
-                    item.element.Style = style;
+                    item.element.Style = App.Current.Resources[item.resource] as Style;
                 }
                 catch { }
 
