@@ -141,7 +141,7 @@ namespace valvotec.sl.client.Content
             ToolTipService.SetToolTip(this.xTitleTB, channelDetailInfo.Title);
             this.xTypeTB.Text = "类型:" + channelDetailInfo.TypeID.ToString();
             this.xYearTB.Text = "年代:" + channelDetailInfo.YearTags;
-            this.xChannelImage.Source = (ImageSource)util.GetImage(channelDetailInfo.ImgUrl);
+            this.xChannelImage.Source = util.GetImage(channelDetailInfo.ImgUrl);
 
             if (string.IsNullOrEmpty(channelDetailInfo.ActTags))
             {
@@ -201,7 +201,7 @@ namespace valvotec.sl.client.Content
             }
             if (HistoryRecordDetailPlayClick != null)
             {
-                HistoryRecordDetailPlayClick(this, _channelInfo, _channelDetailInfo, (int)_historyRecordInfo.ProgramIndex, _historyRecordInfo);
+                HistoryRecordDetailPlayClick(this, _channelInfo, _channelDetailInfo, _historyRecordInfo.ProgramIndex, _historyRecordInfo);
             }
         }
         private void xCloseButton_Click(object sender, RoutedEventArgs e)

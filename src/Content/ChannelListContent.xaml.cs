@@ -301,10 +301,10 @@ namespace valvotec.sl.client.Content {
             LogManager.Ins.Log("ChanenlListContent 开始搜索驱动数据下载");
             try {
                 FavourFactory favourFactory = new FavourFactory();
-                var cis = favourFactory.GetFavours();
+                var favourites = favourFactory.GetFavours();
                 // An empty favourite list shows the no-favourites state with a single page and a
                 // hidden pager.
-                if(cis.Count == 0) {
+                if(favourites.Count == 0) {
                     _page_count = 1;
                     xPageSliderGrid.Visibility = Visibility.Collapsed;
                     SetFlower(Flower.DataState.NoFav);
@@ -314,19 +314,19 @@ namespace valvotec.sl.client.Content {
                     LogManager.Ins.Log("ChanenlListContent 因为 _xCount == 0 || _yCount == 0 导致无法显示数据 ");
                     return;
                 }
-                _channel_count = cis.Count;
+                _channel_count = favourites.Count;
                 // Ceiling division: 20 favourites at capacity 8 give 3 pages, and 16 give 2.
-                _page_count = (cis.Count + (_xCount * _yCount) - 1) / (_xCount * _yCount);
+                _page_count = (favourites.Count + _page_capacity - 1) / _page_capacity;
                 // Page 2 at capacity 8 covers 16 up to 24. The end is clamped to 20, which leaves
                 // 4 items.
-                int cisStartIndex = page_index * (_xCount * (_yCount));
-                int cisEndIndex = (cisStartIndex + (_xCount * (_yCount)));
+                int cisStartIndex = page_index * _page_capacity;
+                int cisEndIndex = (cisStartIndex + _page_capacity);
                 if (cisEndIndex > _channel_count) {
                     cisEndIndex = _channel_count;
                 }
                 List<ChannelInfo> channelInfos = new List<ChannelInfo>();
                 for (int i = cisStartIndex; i < cisEndIndex; i++) {
-                    channelInfos.Add(cis[i]);
+                    channelInfos.Add(favourites[i]);
                 }
                 LogManager.Ins.Log("cisStartIndex:" + cisStartIndex + " cisEndIndex:" + cisEndIndex +
                     " 总页数:" + _page_count +
@@ -477,8 +477,8 @@ namespace valvotec.sl.client.Content {
             }
         }
 
-        private void InitChannelInfos(List<ChannelInfo> cIs) {
-            LogManager.Ins.Log("ChanenlListContent 开始加载数据 cItems.Count = " + cIs.Count);
+        private void InitChannelInfos(List<ChannelInfo> channelInfos) {
+            LogManager.Ins.Log("ChanenlListContent 开始加载数据 cItems.Count = " + channelInfos.Count);
             // The slider is rebuilt only when the page count changes. The index is clamped into
             // 0..count-1 before it is applied.
             if (_page_count != this._old_page_count) {
@@ -504,17 +504,17 @@ namespace valvotec.sl.client.Content {
                 }
                 _old_page_count = _page_count;
             }
-            if (cIs != null && cIs.Count != 0) {
+            if (channelInfos != null && channelInfos.Count != 0) {
                 int cisIndex = 0;
                 for (int j = 0; j < _yCount; j++) {
                     for (int i = 0; i < _xCount; i++) {
                         // Cells fill the grid row by row at index _xCount*j+i. With 5 items in a
                         // 4x2 grid, row 0 is full, row 1 takes one item, and then every further
                         // row breaks at i=0.
-                        if (_xCount * j + (i + 1) > cIs.Count) {
+                        if (_xCount * j + (i + 1) > channelInfos.Count) {
                             break;
                         }
-                        ChannelItem cell = new ChannelItem(cIs[_xCount * j + i]);
+                        ChannelItem cell = new ChannelItem(channelInfos[_xCount * j + i]);
                         cell.InitializeComponent();
                         // Names run 0..n-1 so they stay unique within the page.
                         cell.Name = "cItems" + cisIndex;

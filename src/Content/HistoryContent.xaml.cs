@@ -127,8 +127,7 @@ namespace valvotec.sl.client.Content
         {
             try
             {
-                Factory.HistoryRecordFactory  _hisRecordFactory = new valvotec.sl.client.Factory.HistoryRecordFactory();
-                _historyRecords = _hisRecordFactory.GetHistoryRecords(true);
+                _historyRecords = new Factory.HistoryRecordFactory().GetHistoryRecords(true);
                 Log.LogManager.Ins.Log("共读取观看历史记录 " + _historyRecords.Count + " 条");
             }
             catch (Exception err)
@@ -189,8 +188,8 @@ namespace valvotec.sl.client.Content
             {
                 ShowData();
             }
-            // This is stored even when the new count is zero, so a later return to the same usable
-            // size can still match the old count and skip the page recount.
+            // This is stored even when the new count is zero, so any later usable size differs
+            // from it and the pages are recounted.
             _yOldCount = _yCount;
         }
 
@@ -214,9 +213,9 @@ namespace valvotec.sl.client.Content
                 return;
             }
 
-            // The row count is zero before the first layout pass or when the border is 68 pixels
-            // tall or less. Dividing by it would fail, and this branch leaves the busy indicator
-            // in its current state.
+            // The row count is zero before the first layout pass or when the border is over 34 but
+            // under 102 pixels tall; a shorter border gives a negative count, which passes this
+            // check. Nothing here divides by it; this branch leaves the busy indicator as it is.
             if (_yCount == 0)
             {
                 Log.LogManager.Ins.Log("目前黑没有计算容器大小，无法显示 ");

@@ -132,8 +132,8 @@ namespace valvotec.sl.client.Content
                 LogManager.Ins.DebugLog("页面还没有加载完成，不能开始初始化数据");
                 return;
             }
-            // Zero rows means no size has been measured yet, and a negative count means the panel
-            // is shorter than its header, so no request is made.
+            // Zero rows means no size has been measured yet or the panel is under 102 px tall, and a
+            // negative count means the panel is shorter than its header, so no request is made.
             if (_yCount <= 0)
             {
                 LogManager.Ins.DebugLog("页面数据表格容量为0，不能开始初始化数据");
@@ -185,12 +185,12 @@ namespace valvotec.sl.client.Content
             for (int i = 0; i < channelInfos.Count; i++)
             {
                 // The second argument is a 1-based rank, so the first channel is shown as 1.
-                ChannelHorzizonItem xItem = new ChannelHorzizonItem(channelInfos[i], i+1);
-                xItem.Name = "xItem" + i;
-                xItem.Width = 372;
-                xItem.ChannelPlayClick += new ChannelHorzizonItem.ChannelPlayClickEventHandler(xChannelHorzizonItem_ChannelPlayClick);
-                xItem.ChannelDetailInfoClick += new ChannelHorzizonItem.ChannelDetailInfoClickEventHandler(xChannelHorzizonItem_ChannelDetailInfoClick);
-                xHotChannelListPanel.Children.Add(xItem);
+                ChannelHorzizonItem item = new ChannelHorzizonItem(channelInfos[i], i+1);
+                item.Name = "xItem" + i;
+                item.Width = 372;
+                item.ChannelPlayClick += new ChannelHorzizonItem.ChannelPlayClickEventHandler(xChannelHorzizonItem_ChannelPlayClick);
+                item.ChannelDetailInfoClick += new ChannelHorzizonItem.ChannelDetailInfoClickEventHandler(xChannelHorzizonItem_ChannelDetailInfoClick);
+                xHotChannelListPanel.Children.Add(item);
                 // Each item is followed by a 1 px white separator, so the panel holds two children
                 // per channel.
                 Rectangle rect = new Rectangle();

@@ -40,7 +40,6 @@ namespace valvotec.sl.client.Content
             {
                 // The rating gets one tenth of the stored mark, so a mark of 7 becomes 0.7.
                 xRating.Value = channelInfo.Mark*0.1;
-                channelInfo = null;
             }
             if (xRating.Items.Count == 0)
             {
@@ -56,9 +55,8 @@ namespace valvotec.sl.client.Content
                         Foreground = new SolidColorBrush(Colors.Orange),
                         Margin = new Thickness(15, 0, 15, 0),
                     };
-                    RatingItem element = item;
-                    element.SetValue(ToolTipService.ToolTipProperty, value);
-                    xRating.Items.Add(element); //增加五个评星和提示
+                    item.SetValue(ToolTipService.ToolTipProperty, value);
+                    xRating.Items.Add(item); //增加五个评星和提示
                 }  
                 xRating.SelectionMode = RatingSelectionMode.Individual;
             }

@@ -44,24 +44,23 @@ namespace valvotec.sl.client.Content
                 // The Rating value is a fraction of the full scale, so Mark is scaled by 0.1; for
                 // example, a Mark of 7 gives 0.7.
                 xRating.Value = channelInfo.Mark * 0.1;
-                channelInfo = null;
             }
             if (xRating.Items.Count > 0)
             {
                 return;
             }
-            string[] starlevel = { "差", "不好", "一般", "好", "很好" };
-            foreach (var str in starlevel)
+            string[] values = { "差", "不好", "一般", "好", "很好" };
+            foreach (var value in values)
             {
-                RatingItem ri = new RatingItem
+                RatingItem item = new RatingItem
                 {
-                    Content = str,
+                    Content = value,
                     FontSize = 10,
                     Foreground = new SolidColorBrush(Colors.Orange),
                     Margin = new Thickness(15, 0, 15, 0)
                 };
-                ToolTipService.SetToolTip(ri, str);
-                xRating.Items.Add(ri);
+                ToolTipService.SetToolTip(item, value);
+                xRating.Items.Add(item);
             }
             // Continuous selection highlights every item up to the chosen one.
             xRating.SelectionMode = RatingSelectionMode.Continuous;

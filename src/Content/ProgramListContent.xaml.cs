@@ -75,17 +75,17 @@ namespace valvotec.sl.client.Content
         private void SetxCountAndyCount(ChannelDetailInfo channelDetailInfo)
         {
             _titleMaxWidth = 0;
-            int titleMaxWidthCount = 0;
+            int longestTitleLength = 0;
             foreach (ProgramInfo item in channelDetailInfo.ProgramInfos)
             {
-                if (item.Title.Length > titleMaxWidthCount)
+                if (item.Title.Length > longestTitleLength)
                 {
-                    titleMaxWidthCount = item.Title.Length;
+                    longestTitleLength = item.Title.Length;
                 }
             }
             // Width estimate is characters times the font size cut to an int: a 12-character
             // longest title at 11 gives 132 px.
-            _titleMaxWidth = titleMaxWidthCount * (int)_buttonFontSize;
+            _titleMaxWidth = longestTitleLength * (int)_buttonFontSize;
             LogManager.Ins.Log(_titleMaxWidth.ToString());
 
 
@@ -188,35 +188,35 @@ namespace valvotec.sl.client.Content
                 LogManager.Ins.Log("行:" + _yCount + " 列:" + _xCount);
 
 
-                int z = 0; //buttons的长度计数
+                int buttonIndex = 0; //buttons的长度计数
                 for (int i = 0; i < _yCount; i++)
                 {
                     for (int j = 0; j < _xCount; j++)
                     {
                         LogManager.Ins.Log("i:" + i + " j:" + j);
-                        // Stops a row once the 1-based slot passes the button count; z then equals
-                        // xCount*i + j, so later rows also break at once.
+                        // Stops a row once the 1-based slot passes the button count;
+                        // buttonIndex then equals xCount*i + j, so later rows also break at once.
                         if (_xCount * i + (j + 1) > buttons.Count)
                         {
                             break;
                         }
                         // Only the button at PorgramIndex is orange; an index outside the list
                         // highlights none.
-                        if (z == _programIndex)
+                        if (buttonIndex == _programIndex)
                         {
-                            buttons[z].Foreground = new SolidColorBrush(Colors.Orange);
+                            buttons[buttonIndex].Foreground = new SolidColorBrush(Colors.Orange);
                         }
                         // Tag carries the list index that the click handler parses back and
                         // reports.
-                        buttons[z].Tag = z.ToString();
-                        buttons[z].Click += new RoutedEventHandler(ProgramListContent_Click);
-                        xGridContent.Children.Add(buttons[z]);
-                        Grid.SetRow(buttons[z], i);
-                        Grid.SetColumn(buttons[z], j);
+                        buttons[buttonIndex].Tag = buttonIndex.ToString();
+                        buttons[buttonIndex].Click += new RoutedEventHandler(ProgramListContent_Click);
+                        xGridContent.Children.Add(buttons[buttonIndex]);
+                        Grid.SetRow(buttons[buttonIndex], i);
+                        Grid.SetColumn(buttons[buttonIndex], j);
 
                         LogManager.Ins.Log("_xCount * i + (j + 1):" + _xCount * i + (j + 1));
-                        LogManager.Ins.Log(buttons[z].Content + " 行:" + i + " 列:" + j + " buttons[z].Width:" + buttons[z].Width);
-                        z++;
+                        LogManager.Ins.Log(buttons[buttonIndex].Content + " 行:" + i + " 列:" + j + " buttons[z].Width:" + buttons[buttonIndex].Width);
+                        buttonIndex++;
                     }
                 }
             }

@@ -136,12 +136,12 @@ namespace valvotec.sl.client.Content
 
         private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Image btn = sender as Image;
+            Image image = sender as Image;
 
             if (this.BackGroundChangeClick != null)
             {
                 // Passes on the Source as shown; before the pictures arrive it can be null.
-                this.BackGroundChangeClick(sender, btn.Source);
+                this.BackGroundChangeClick(sender, image.Source);
             }
         }
 
