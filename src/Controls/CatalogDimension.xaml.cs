@@ -153,14 +153,14 @@ namespace valvotec.sl.client.Controls
                 xWrapPannel.Children.Add(allButton);
                 foreach (TagInfo tagInfo in tagInfos)
                 {
-                    Button b = new Button();
-                    b.Content = tagInfo.TagName;
-                    b.Margin = new Thickness(2, 0, 1.5, 0);
-                    b.Tag = tagInfo;
-                    b.Click += new RoutedEventHandler(button_Click);
-                    b.Style = Application.Current.Resources["BlankTextButtonStyle"] as Style;
-                    b.FontSize = 12;
-                    xWrapPannel.Children.Add(b);
+                    Button tagButton = new Button();
+                    tagButton.Content = tagInfo.TagName;
+                    tagButton.Margin = new Thickness(2, 0, 1.5, 0);
+                    tagButton.Tag = tagInfo;
+                    tagButton.Click += new RoutedEventHandler(button_Click);
+                    tagButton.Style = Application.Current.Resources["BlankTextButtonStyle"] as Style;
+                    tagButton.FontSize = 12;
+                    xWrapPannel.Children.Add(tagButton);
                 }
             }
         }

@@ -73,11 +73,10 @@ namespace valvotec.sl.client.Controls
             InitializeComponent();
 
             _channelInfo = channelInfo;
-            xChannelDefinitionText.Text = SetChannelDefinition(_channelInfo.Bitrate);
+            xChannelDefinitionText.Text = GetChannelDefinition(_channelInfo.Bitrate);
 
             //传入进来的图片下载地址
-            BitmapImage bi = util.GetImage(_channelInfo.ImgUrl);
-            xChannelImage.Source = bi;
+            xChannelImage.Source = util.GetImage(_channelInfo.ImgUrl);
 
             xChannelTitleText.Text = _channelInfo.Title;
             xChannelTitleTextButtonTip.Text = _channelInfo.Title;
@@ -103,7 +102,6 @@ namespace valvotec.sl.client.Controls
 
         void bi_DownloadProgress(object sender, DownloadProgressEventArgs e)
         {
-            int iProgress = e.Progress;
         }
 
         /// <summary>
@@ -111,7 +109,7 @@ namespace valvotec.sl.client.Controls
         /// </summary>
         /// <param name="bitrate"></param>
         /// <returns></returns>
-        private string SetChannelDefinition(int bitrate)
+        private string GetChannelDefinition(int bitrate)
         {
             // Bitrate bands: up to 400 (including zero or negative) gives the default label,
             // 401–700 the second, 701–1200 the third, above 1200 the last. For example 700 falls

@@ -24,14 +24,14 @@ namespace valvotec.sl.client.Controls
         }
 
         /// <summary>
-        /// Picks the message for CTT. The error text is shown only for FailureOthers and
+        /// Picks the message for contentTextType. The error text is shown only for FailureOthers and
         /// FailurePlay, and a value outside the enum leaves the text block empty.
         /// </summary>
-        public CustomizeDialog(ContentTextType CTT, string error)
+        public CustomizeDialog(ContentTextType contentTextType, string error)
         {
             this.InitializeComponent();
 
-            switch (CTT)
+            switch (contentTextType)
             {
                 case ContentTextType.UpdateSuccess:
                     xInfoTextBlock.Text = "发现新版本的 WELNOTIA， 请重新启动你的应用程序";

@@ -10,7 +10,8 @@ namespace valvotec.sl.client.Controls
     public partial class Flower : UserControl
     {
         /// <summary>
-        /// The spin repeats forever from construction. State changes later only show or hide it.
+        /// The spin repeats forever from construction. State changes later show or hide it;
+        /// LoadingNoText also speeds it up and restarts it, and stop() stops it.
         /// </summary>
         public Flower()
         {
@@ -112,8 +113,8 @@ namespace valvotec.sl.client.Controls
         }
 
         #region 走马灯动画
-        Storyboard sb;
-        DoubleAnimationUsingKeyFrames da;
+        Storyboard _rotateStoryboard;
+        DoubleAnimationUsingKeyFrames _rotateAnimation;
 
         /// <summary>
         /// Builds a 0 to 360 rotation of 5 seconds that reverses and repeats forever. It targets
@@ -121,26 +122,26 @@ namespace valvotec.sl.client.Controls
         /// </summary>
         private void initFlowerSport()
         {
-            sb = new Storyboard();
-            da = new DoubleAnimationUsingKeyFrames() { BeginTime = new TimeSpan(0, 0, 0, 0, 0) };
-            da.RepeatBehavior = RepeatBehavior.Forever;
-            da.AutoReverse = true;
-            da.KeyFrames.Add(new EasingDoubleKeyFrame()
+            _rotateStoryboard = new Storyboard();
+            _rotateAnimation = new DoubleAnimationUsingKeyFrames() { BeginTime = new TimeSpan(0, 0, 0, 0, 0) };
+            _rotateAnimation.RepeatBehavior = RepeatBehavior.Forever;
+            _rotateAnimation.AutoReverse = true;
+            _rotateAnimation.KeyFrames.Add(new EasingDoubleKeyFrame()
             {
                 KeyTime = TimeSpan.FromSeconds(0),
                 Value = 0,
                 EasingFunction = null
             });
-            da.KeyFrames.Add(new EasingDoubleKeyFrame()
+            _rotateAnimation.KeyFrames.Add(new EasingDoubleKeyFrame()
             {
                 KeyTime = TimeSpan.FromSeconds(5),
                 Value = 360,
                 EasingFunction = null
             });
-            Storyboard.SetTarget(da, this);
-            Storyboard.SetTargetProperty(da, new PropertyPath("(FrameworkElement.RenderTransform).(RotateTransform.Angle)"));
-            sb.Children.Add(da);
-            sb.Begin();
+            Storyboard.SetTarget(_rotateAnimation, this);
+            Storyboard.SetTargetProperty(_rotateAnimation, new PropertyPath("(FrameworkElement.RenderTransform).(RotateTransform.Angle)"));
+            _rotateStoryboard.Children.Add(_rotateAnimation);
+            _rotateStoryboard.Begin();
         }
 
 

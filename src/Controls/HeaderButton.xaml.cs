@@ -42,9 +42,7 @@ namespace valvotec.sl.client.Controls
             set
             {
                 _imageSource = value;
-                // The cast means util.GetImage must return an ImageSource, or this throws
-                // InvalidCastException.
-                image.Source = (ImageSource)util.GetImage(value);
+                image.Source = util.GetImage(value);
             }
         }
 

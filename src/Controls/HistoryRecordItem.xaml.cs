@@ -276,7 +276,7 @@ namespace valvotec.sl.client.Controls
             switch (e.Key)
             {
                 case Key.Enter:
-                    // Enter checks that a record is set. The click handlers below read
+                    // Enter checks that a record is set. The click handlers above read
                     // ProgramIndex without that check.
                     if (HistoryRecordPlayClick != null && _historyRecordInfo != null)
                     {

@@ -166,13 +166,13 @@ namespace valvotec.sl.client.Controls
 
             // The flag is stored as the text "true" or "false", not a bool, so whatever reads
             // "isOpenEffects" back must parse a string.
-            string _isOpen = "false";
+            string isOpenText = "false";
             util._isOpenEffects = false;
             // IsChecked.Value throws if IsChecked is null; this relies on the checkbox staying
             // two-state.
             if (this.xEffectsSwitchCheckBox.IsChecked.Value)
             {
-                _isOpen = "true";
+                isOpenText = "true";
                 util._isOpenEffects = true;
             }
             // ChangeStyle runs after util._isOpenEffects is updated, so it sees the new choice.
@@ -184,11 +184,11 @@ namespace valvotec.sl.client.Controls
             // method.
             if (appSettings.Contains("isOpenEffects"))
             {
-                appSettings["isOpenEffects"] = _isOpen.ToString();
+                appSettings["isOpenEffects"] = isOpenText;
             }
             else
             {
-                appSettings.Add("isOpenEffects", _isOpen.ToString());
+                appSettings.Add("isOpenEffects", isOpenText);
             }
 
             // Listeners are raised after the flag and storage are updated but before the style
@@ -203,8 +203,8 @@ namespace valvotec.sl.client.Controls
             // MergedDictionaries is cleared and SetItems after the new set is added, so whatever
             // it captures is reapplied against the newly loaded styles. Keep both calls on either
             // side of the swap.
-            StaticRecourceManager s = new StaticRecourceManager();
-            s.GetItems();
+            StaticRecourceManager resourceManager = new StaticRecourceManager();
+            resourceManager.GetItems();
             // Clearing drops every merged dictionary, not only the style files, so anything else
             // merged into application resources must be in the Basic or Florid lists below or it
             // is lost after a toggle.
@@ -249,7 +249,7 @@ namespace valvotec.sl.client.Controls
                 Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary()
                 { Source = new Uri("/valvotec.sl.client;component/Styles/Florid/Thumbs.xaml", UriKind.Relative) });
             }
-            s.SetItems();
+            resourceManager.SetItems();
         }
         #endregion
     }

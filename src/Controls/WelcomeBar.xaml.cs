@@ -69,14 +69,9 @@ namespace valvotec.sl.client.Controls
 		{
 			this.xTypeGrid.Visibility = Visibility.Collapsed;
 			this.xHotExtShowImage.Source = util.GetImage("../images/Hot_down.png");
-			Button button = this.xRecomandButton;
-			Button button1 = this.xHotButton;
-			Button button2 = this.xHistoryButton;
-			Button button3 = this.xFavButton;
-			SolidColorBrush solidColorBrush = new SolidColorBrush(Colors.Transparent);
-			Brush brush = solidColorBrush;
-			button3.Background = solidColorBrush;
-			button.Background = button1.Background = button2.Background = brush;
+			Brush transparentBrush = new SolidColorBrush(Colors.Transparent);
+			this.xFavButton.Background = transparentBrush;
+			this.xRecomandButton.Background = this.xHotButton.Background = this.xHistoryButton.Background = transparentBrush;
 		}
 
 		/// <summary>

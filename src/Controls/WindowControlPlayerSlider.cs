@@ -63,14 +63,14 @@ namespace valvotec.sl.client.Controls
             // past the right end.
             if (_durationTotal.TimeSpan.TotalSeconds == 0)
             {
-                xDragerRect.SetValue(Canvas.LeftProperty,  xTotalRect.ActualWidth/ 1  * (double)_durationCurrent.TimeSpan.TotalSeconds );
+                xDragerRect.SetValue(Canvas.LeftProperty,  xTotalRect.ActualWidth * _durationCurrent.TimeSpan.TotalSeconds );
             }
             else
             {
                 
                 // Pixel offset = width / total seconds * current seconds, e.g. a 400 px bar, 200 s
                 // total and 50 s current gives Left = 100.
-                xDragerRect.SetValue(Canvas.LeftProperty,  xTotalRect.ActualWidth / _durationTotal.TimeSpan.TotalSeconds* (double)_durationCurrent.TimeSpan.TotalSeconds);
+                xDragerRect.SetValue(Canvas.LeftProperty,  xTotalRect.ActualWidth / _durationTotal.TimeSpan.TotalSeconds* _durationCurrent.TimeSpan.TotalSeconds);
             }
          
         }
@@ -88,8 +88,7 @@ namespace valvotec.sl.client.Controls
                 return;
             }
             // E.g. x = 100 on a 400 px bar with a 200 s total gives 50 s.
-            double second = (double)_durationTotal.TimeSpan.TotalSeconds * x / xTotalRect.ActualWidth;
-            TimeSpan position = TimeSpan.FromSeconds(second);
+            TimeSpan position = TimeSpan.FromSeconds(_durationTotal.TimeSpan.TotalSeconds * x / xTotalRect.ActualWidth);
             LogManager.Ins.Log("Seek Position = " + position);
 
             if (null != Seek)
@@ -110,10 +109,7 @@ namespace valvotec.sl.client.Controls
                 // Hover position is measured against xTotalRect so the tooltip time matches what a
                 // click at the same point would seek to.
                 System.Windows.Point point = e.GetPosition(xTotalRect);
-                double second = (double)_durationTotal.TimeSpan.TotalSeconds * (point.X) / xTotalRect.ActualWidth;
-                var timeSpan = TimeSpan.FromSeconds(second);
-
-                xTimeText.Text = timeSpan.ToString(@"hh\:mm\:ss");
+                xTimeText.Text = TimeSpan.FromSeconds(_durationTotal.TimeSpan.TotalSeconds * point.X / xTotalRect.ActualWidth).ToString(@"hh\:mm\:ss");
             }
 
 
@@ -154,8 +150,7 @@ namespace valvotec.sl.client.Controls
                 return;
             }
 
-            double x = e.GetPosition(this.xTotalRect).X;
-            SeekInRect(x);
+            SeekInRect(e.GetPosition(this.xTotalRect).X);
 
         
       
@@ -209,8 +204,7 @@ namespace valvotec.sl.client.Controls
                 return;
             }
             _isDragging = false;
-            var left = (double)xDragerRect.GetValue(Canvas.LeftProperty) - 2;
-            SeekInRect(left);
+            SeekInRect((double)xDragerRect.GetValue(Canvas.LeftProperty) - 2);
       
 
         }
