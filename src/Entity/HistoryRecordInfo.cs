@@ -27,7 +27,6 @@ namespace valvotec.sl.client.Entity
             _programTitle = programTitle;
             _currentPosition = currentPosition;
             _programIndex = programIndex;
-            _programIndex = programIndex;
         }
 
         public bool HasProgram

@@ -9,11 +9,11 @@ namespace valvotec.sl.client.Entity
         /// Values are set only by the four-argument constructor; no property has a setter, so a
         /// record cannot change after it is built.
         /// </summary>
-        private int _Id;
+        private int _id;
 
         public int ID
         {
-            get { return _Id; }
+            get { return _id; }
         }
 
         private string _name;
@@ -47,7 +47,7 @@ namespace valvotec.sl.client.Entity
 
         public ImageInfo(int id, string name, string remark, string url)
         {
-            _Id = id;
+            _id = id;
             _name = name;
             _remark = remark;
             _url = url;

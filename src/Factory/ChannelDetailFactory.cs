@@ -120,8 +120,8 @@ namespace valvotec.sl.client.Factory
 
 
         /// <summary>
-        /// Only the first complete "v" element sets the return value. A later "v" would overwrite
-        /// it, since the outer loop keeps reading.
+        /// The last complete "v" element sets the return value. A later "v" overwrites an earlier
+        /// one, since the outer loop keeps reading.
         /// </summary>
         private ChannelDetailInfo AnalysisXML(String result)
         {
@@ -137,8 +137,8 @@ namespace valvotec.sl.client.Factory
                         // false.
                         int vid = 0;
                         string title = "";
-                        string title_ = "";
-                        string playlink_ = "";//各集的播放地址
+                        string programTitle = "";
+                        string programPlayLink = "";//各集的播放地址
                         string playlink = "";
                         int type = 0;
                         string imgurl = "";
@@ -153,12 +153,11 @@ namespace valvotec.sl.client.Factory
                         int bitrate = 0;
                         int width = 0;
                         int height = 0;
-                        bool h = false;
-                        bool r = false;
-                        bool n = false;
-                        bool d = false;
+                        bool isHD = false;
+                        bool isRecommand = false;
+                        bool isNew = false;
+                        bool is3D = false;
                         double duration = 0;
-                        string resolution = "";
                         String content = "";
                         List<ProgramInfo> programInfoList = new List<ProgramInfo>();
                         while (reader.Read())
@@ -173,11 +172,11 @@ namespace valvotec.sl.client.Factory
                                     {
                                         // Moves onto the element's text node to read the link. An
                                         // empty "video" element yields the end tag's empty value.
-                                        title_ = reader.GetAttribute("title");
+                                        programTitle = reader.GetAttribute("title");
                                         reader.Read();
                                         // 各集的地址另存，不覆盖影片自己的 playlink。
-                                        playlink_ = reader.Value;
-                                        programInfoList.Add(new ProgramInfo(vid, title_, playlink_));
+                                        programPlayLink = reader.Value;
+                                        programInfoList.Add(new ProgramInfo(vid, programTitle, programPlayLink));
                                     }
 
                                     if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "video_list")
@@ -240,11 +239,10 @@ namespace valvotec.sl.client.Factory
                                         bitrate = int.Parse(reader.Value);
                                         break;
                                     case "resolution":
-                                        resolution = reader.Value;
                                         // Expected as "width|height", e.g. "1280|720" gives width
                                         // 1280 and height 720. A value without '|' leaves both at
                                         // 0.
-                                        string[] wh = resolution.Split('|');
+                                        string[] wh = reader.Value.Split('|');
                                         if (wh.Length > 1)
                                         {
                                             width = int.Parse(wh[0]);
@@ -252,24 +250,24 @@ namespace valvotec.sl.client.Factory
                                         }
                                         break;
                                     case "flag":
-                                        // Flags are '|'-separated letters, e.g. "h|d" sets h and
-                                        // d. Unknown letters are ignored.
+                                        // Flags are '|'-separated letters, e.g. "h|d" sets isHD and
+                                        // is3D. Unknown letters are ignored.
                                         string[] arrFlag = reader.Value.Split('|');
                                         foreach (var item in arrFlag)
                                         {
                                             switch (item)
                                             {
                                                 case "h":
-                                                    h = true;
+                                                    isHD = true;
                                                     break;
                                                 case "r":
-                                                    r = true;
+                                                    isRecommand = true;
                                                     break;
                                                 case "n":
-                                                    n = true;
+                                                    isNew = true;
                                                     break;
                                                 case "d":
-                                                    d = true;
+                                                    is3D = true;
                                                     break;
                                             }
                                         }
@@ -287,7 +285,7 @@ namespace valvotec.sl.client.Factory
                             // truncated response returns null.
                             if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "v")
                             {
-                                channelDetailInfo = new ChannelDetailInfo(vid, title, playlink, type, imgurl, catalog, director, act, year, area, state, note, mark, bitrate, width, height, h, r, n, d, duration,content, programInfoList);
+                                channelDetailInfo = new ChannelDetailInfo(vid, title, playlink, type, imgurl, catalog, director, act, year, area, state, note, mark, bitrate, width, height, isHD, isRecommand, isNew, is3D, duration,content, programInfoList);
                                 break;
                             }
                         }

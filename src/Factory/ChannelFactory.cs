@@ -279,10 +279,10 @@ namespace valvotec.sl.client.Factory
             int bitrate = 0;
             int width = 0;
             int height = 0;
-            bool h = false;
-            bool r = false;
-            bool n = false;
-            bool d = false;
+            bool isHD = false;
+            bool isRecommand = false;
+            bool isNew = false;
+            bool is3D = false;
             double duration = 0;
             while (reader.Read())
             {
@@ -350,10 +350,10 @@ namespace valvotec.sl.client.Factory
                         {
                             switch (item)
                             {
-                                case "h": h = true; break;
-                                case "r": r = true; break;
-                                case "n": n = true; break;
-                                case "d": d = true; break;
+                                case "h": isHD = true; break;
+                                case "r": isRecommand = true; break;
+                                case "n": isNew = true; break;
+                                case "d": is3D = true; break;
                             }
                         }
                         break;
@@ -363,7 +363,7 @@ namespace valvotec.sl.client.Factory
                 }
             }
             return new ChannelInfo(vid, title, playlink, type, imgurl, catalog, director, act, year, area,
-                state, note, mark, bitrate, width, height, h, r, n, d, duration);
+                state, note, mark, bitrate, width, height, isHD, isRecommand, isNew, is3D, duration);
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace valvotec.sl.client.Factory
         /// <summary>
         /// DAC播放时间
         /// </summary>
-        int _totalTimer = 0;
+        int _staySeconds = 0;
 
         /// <summary>
         /// DAC timer
@@ -70,20 +70,18 @@ namespace valvotec.sl.client.Factory
             // Makes sure util._guid is set before it goes into the uid field.
             util.ReadOrWritePCGUID();
 
-            string uid_ = util._guid;
-
             Cancel();
 
             _clientQD = new WebClient();
 
             // The query string is passed through util.Encode with the "valvotec" key before being
             // appended to the DAC URL.
-            string logurl = util.Encode("logname=TQD&uid=" + uid_.ToString() + "&sendtime=" + DateTime.Now.ToString(), "valvotec");
+            string logurl = util.Encode("logname=TQD&uid=" + util._guid + "&sendtime=" + DateTime.Now.ToString(), "valvotec");
 
             // 再次调用时先停掉上一个计时器，并从零重新计数。
             if (_timer != null)
                 _timer.Stop();
-            _totalTimer = 0;
+            _staySeconds = 0;
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1);
             _timer.Tick += new EventHandler(timer_Tick);
@@ -96,7 +94,7 @@ namespace valvotec.sl.client.Factory
         }
 
         /// <summary>
-        /// 启到播放DAC
+        /// 播放中DAC
         /// </summary>
         /// <param name="strContent"></param>
         public void DACPlaying(string strContent)
@@ -114,8 +112,7 @@ namespace valvotec.sl.client.Factory
         public void DACTC()
         {
             // Reports stay time as the count of seconds ticked since DACTQD started the timer.
-            string uid_ = util._guid;
-            string logurl = util.Encode("logname=TC&uid=" + uid_.ToString() + "&staytime=" + _totalTimer, "valvotec");
+            string logurl = util.Encode("logname=TC&uid=" + util._guid + "&staytime=" + _staySeconds, "valvotec");
 
             Cancel();
 
@@ -154,7 +151,7 @@ namespace valvotec.sl.client.Factory
         {
             // DispatcherTimer keeps ticking once started, so this Start call does not change the
             // interval.
-            _totalTimer++;
+            _staySeconds++;
             _timer.Start();
         }
     }

@@ -103,17 +103,17 @@ namespace valvotec.sl.client.Factory
         #endregion
 
         #region 行的写与读
-        private static string ToLine(ChannelInfo c)
+        private static string ToLine(ChannelInfo channelInfo)
         {
             CultureInfo ci = CultureInfo.InvariantCulture;
             string[] fields = new string[]
             {
-                c.VID.ToString(ci), Text(c.Title), Text(c.PlayLink), c.TypeID.ToString(ci),
-                Text(c.ImgUrl), Text(c.CatalogTags), Text(c.DirectorTags), Text(c.ActTags), Text(c.YearTags), Text(c.AreaTags),
-                c.State.ToString(ci), Text(c.Note), c.Mark.ToString(ci), c.Bitrate.ToString(ci),
-                c.ResolutionWidth.ToString(ci), c.ResolutionHeight.ToString(ci),
-                c.IsHD.ToString(), c.IsRecommand.ToString(), c.IsNew.ToString(), c.Is3D.ToString(),
-                c.Duration.ToString(ci)
+                channelInfo.VID.ToString(ci), Text(channelInfo.Title), Text(channelInfo.PlayLink), channelInfo.TypeID.ToString(ci),
+                Text(channelInfo.ImgUrl), Text(channelInfo.CatalogTags), Text(channelInfo.DirectorTags), Text(channelInfo.ActTags), Text(channelInfo.YearTags), Text(channelInfo.AreaTags),
+                channelInfo.State.ToString(ci), Text(channelInfo.Note), channelInfo.Mark.ToString(ci), channelInfo.Bitrate.ToString(ci),
+                channelInfo.ResolutionWidth.ToString(ci), channelInfo.ResolutionHeight.ToString(ci),
+                channelInfo.IsHD.ToString(), channelInfo.IsRecommand.ToString(), channelInfo.IsNew.ToString(), channelInfo.Is3D.ToString(),
+                channelInfo.Duration.ToString(ci)
             };
             return string.Join(_separator, fields);
         }
@@ -131,8 +131,8 @@ namespace valvotec.sl.client.Factory
         /// </summary>
         private static ChannelInfo ParseLine(string line)
         {
-            string[] f = util.Splite(line, _separator);
-            if (f.Length != _fieldCount)
+            string[] fields = util.Splite(line, _separator);
+            if (fields.Length != _fieldCount)
             {
                 return null;
             }
@@ -141,23 +141,23 @@ namespace valvotec.sl.client.Factory
             int vid, typeID, state, bitrate, width, height;
             double mark, duration;
             bool isHD, isRecommand, isNew, is3D;
-            if (!int.TryParse(f[0], NumberStyles.Integer, ci, out vid)
-                || !int.TryParse(f[3], NumberStyles.Integer, ci, out typeID)
-                || !int.TryParse(f[10], NumberStyles.Integer, ci, out state)
-                || !double.TryParse(f[12], ns, ci, out mark)
-                || !int.TryParse(f[13], NumberStyles.Integer, ci, out bitrate)
-                || !int.TryParse(f[14], NumberStyles.Integer, ci, out width)
-                || !int.TryParse(f[15], NumberStyles.Integer, ci, out height)
-                || !bool.TryParse(f[16], out isHD)
-                || !bool.TryParse(f[17], out isRecommand)
-                || !bool.TryParse(f[18], out isNew)
-                || !bool.TryParse(f[19], out is3D)
-                || !double.TryParse(f[20], ns, ci, out duration))
+            if (!int.TryParse(fields[0], NumberStyles.Integer, ci, out vid)
+                || !int.TryParse(fields[3], NumberStyles.Integer, ci, out typeID)
+                || !int.TryParse(fields[10], NumberStyles.Integer, ci, out state)
+                || !double.TryParse(fields[12], ns, ci, out mark)
+                || !int.TryParse(fields[13], NumberStyles.Integer, ci, out bitrate)
+                || !int.TryParse(fields[14], NumberStyles.Integer, ci, out width)
+                || !int.TryParse(fields[15], NumberStyles.Integer, ci, out height)
+                || !bool.TryParse(fields[16], out isHD)
+                || !bool.TryParse(fields[17], out isRecommand)
+                || !bool.TryParse(fields[18], out isNew)
+                || !bool.TryParse(fields[19], out is3D)
+                || !double.TryParse(fields[20], ns, ci, out duration))
             {
                 return null;
             }
-            return new ChannelInfo(vid, f[1], f[2], typeID, f[4], f[5], f[6], f[7], f[8], f[9],
-                state, f[11], mark, bitrate, width, height, isHD, isRecommand, isNew, is3D, duration);
+            return new ChannelInfo(vid, fields[1], fields[2], typeID, fields[4], fields[5], fields[6], fields[7], fields[8], fields[9],
+                state, fields[11], mark, bitrate, width, height, isHD, isRecommand, isNew, is3D, duration);
         }
         #endregion
     }

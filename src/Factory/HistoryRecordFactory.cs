@@ -25,13 +25,13 @@ namespace valvotec.sl.client.Factory
                 // The whole list is read before the file is reopened with FileMode.Create below.
                 // That mode empties the file, so swapping the order would lose every earlier
                 // record.
-                List<HistoryRecordInfo> tempHistoryRecordInfo = GetHistoryRecords(false);
+                List<HistoryRecordInfo> historyRecords = GetHistoryRecords(false);
 
-                for (int i = 0; i < tempHistoryRecordInfo.Count; i++)
+                for (int i = 0; i < historyRecords.Count; i++)
                 {
-                    if (tempHistoryRecordInfo[i].VID == historyRecordInfo.VID)
+                    if (historyRecords[i].VID == historyRecordInfo.VID)
                     {
-                        tempHistoryRecordInfo.RemoveAt(i);
+                        historyRecords.RemoveAt(i);
                     }
                 }
 
@@ -39,9 +39,7 @@ namespace valvotec.sl.client.Factory
                 // Any earlier record with the same VID is removed first and the new one is
                 // appended. This keeps the file ordered by last watch, oldest first, and
                 // GetHistoryRecords(true) relies on that order to return the newest first.
-                tempHistoryRecordInfo.Add(historyRecordInfo);
-
-                string filePath = this._filePath;
+                historyRecords.Add(historyRecordInfo);
 
                 using (System.IO.IsolatedStorage.IsolatedStorageFile isolatedStorageFile
                     = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
@@ -50,7 +48,7 @@ namespace valvotec.sl.client.Factory
                     // FileMode.Create truncates the file, so each call rewrites the whole history
                     // from the merged list.
                     using (IsolatedStorageFileStream isolatedStorageFileStream
-                        = new IsolatedStorageFileStream(filePath,
+                        = new IsolatedStorageFileStream(this._filePath,
                             FileMode.Create,
                             isolatedStorageFile))
                     {
@@ -61,7 +59,7 @@ namespace valvotec.sl.client.Factory
                             // accepts. Doubles such as Mark, Duration and CurrentPosition are
                             // formatted with the current culture, so they read back correctly only
                             // under a culture that parses them the same way.
-                            foreach (var item in tempHistoryRecordInfo)
+                            foreach (var item in historyRecords)
                             {
                                 // The field order here must match the indices GetHistoryRecords
                                 // reads: 0 HasProgram, 1 VID, 3 TypeID, 10 State, 12 Mark, 20
@@ -200,29 +198,25 @@ namespace valvotec.sl.client.Factory
         {
             try
             {
-                List<HistoryRecordInfo> tempHistoryRecords = new List<HistoryRecordInfo>();
-
-                string filePath = this._filePath;
+                List<HistoryRecordInfo> historyRecords = new List<HistoryRecordInfo>();
 
                 string line = string.Empty;
 
                 using (System.IO.IsolatedStorage.IsolatedStorageFile isolatedStorageFile
                     = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    if (!isolatedStorageFile.FileExists(filePath))
+                    if (!isolatedStorageFile.FileExists(this._filePath))
                     {
-                        return tempHistoryRecords;
+                        return historyRecords;
                     }
 
-                    using (StreamReader sr = new StreamReader(isolatedStorageFile.OpenFile(filePath,
+                    using (StreamReader sr = new StreamReader(isolatedStorageFile.OpenFile(this._filePath,
                          FileMode.Open, FileAccess.Read)))
                     {
                         // The first empty or missing line ends the read, so any records after a
                         // blank line are ignored.
                         while (true)
                         {
-                            HistoryRecordInfo tempHistoryRecord = new HistoryRecordInfo();
-
                             line = sr.ReadLine();
 
                             if (string.IsNullOrEmpty(line))
@@ -234,117 +228,117 @@ namespace valvotec.sl.client.Factory
                             // Fields are split on "|||||", so a title, tag, note or link that
                             // contains that sequence shifts every later field, and the line is
                             // then usually dropped by a failed parse below.
-                            string[] strTemp = util.Splite(line, "|||||");
+                            string[] fields = util.Splite(line, "|||||");
 
                             // A line with too few fields, or with any numeric or boolean field
                             // that fails to parse, is skipped with a log entry and does not fail
                             // the whole read.
-                            if (strTemp.Length < 23)
+                            if (fields.Length < 23)
                             {
-                                LogManager.Ins.DebugLog("strTemp.Length的个数为" + strTemp.Length);
+                                LogManager.Ins.DebugLog("strTemp.Length的个数为" + fields.Length);
                                 continue;
                             }
 
                             bool hasProgram;
-                            if (!bool.TryParse(strTemp[0], out hasProgram))
+                            if (!bool.TryParse(fields[0], out hasProgram))
                             {
-                                LogManager.Ins.DebugLog("bool.TryParse(strTemp[0], out hasProgram):" + bool.TryParse(strTemp[0], out hasProgram));
+                                LogManager.Ins.DebugLog("bool.TryParse(strTemp[0], out hasProgram):" + bool.TryParse(fields[0], out hasProgram));
                                 continue;
                             }
 
                             int channelVID;
-                            if (!int.TryParse(strTemp[1], out channelVID))
+                            if (!int.TryParse(fields[1], out channelVID))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[1], out channelVID):"
-                                    + int.TryParse(strTemp[1], out channelVID));
+                                    + int.TryParse(fields[1], out channelVID));
                                 continue;
                             }
 
-                            string title = strTemp[2];
+                            string title = fields[2];
 
                             int typeID;
-                            if (!int.TryParse(strTemp[3], out typeID))
+                            if (!int.TryParse(fields[3], out typeID))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[3], out typeID):"
-                                    + int.TryParse(strTemp[3], out typeID));
+                                    + int.TryParse(fields[3], out typeID));
                                 continue;
                             }
 
-                            string imgUrl = strTemp[4];
-                            string catalogTags = strTemp[5];
-                            string directorTags = strTemp[6];
-                            string actTags = strTemp[7];
-                            string yearTags = strTemp[8];
-                            string areaTags = strTemp[9];
+                            string imgUrl = fields[4];
+                            string catalogTags = fields[5];
+                            string directorTags = fields[6];
+                            string actTags = fields[7];
+                            string yearTags = fields[8];
+                            string areaTags = fields[9];
                             int state;
-                            if (!int.TryParse(strTemp[10], out state))
+                            if (!int.TryParse(fields[10], out state))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[10], out state)");
                                 continue;
                             }
-                            string note = strTemp[11];
+                            string note = fields[11];
                             double mark;
-                            if (!double.TryParse(strTemp[12], out mark))
+                            if (!double.TryParse(fields[12], out mark))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[12], out mark):");
                                 continue;
                             }
 
                             int bitrate;
-                            if (!int.TryParse(strTemp[13], out bitrate))
+                            if (!int.TryParse(fields[13], out bitrate))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[13], out bitrate)");
                                 continue;
                             }
                             int resolutionWidth;
-                            if (!int.TryParse(strTemp[14], out resolutionWidth))
+                            if (!int.TryParse(fields[14], out resolutionWidth))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[14], out resolutionWidth)");
                                 continue;
                             }
                             int resolutionHeight;
-                            if (!int.TryParse(strTemp[15], out resolutionHeight))
+                            if (!int.TryParse(fields[15], out resolutionHeight))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[15], out resolutionHeight)");
                                 continue;
                             }
                             bool isHD;
-                            if (!bool.TryParse(strTemp[16], out isHD))
+                            if (!bool.TryParse(fields[16], out isHD))
                             {
                                 LogManager.Ins.DebugLog("bool.TryParse(strTemp[16], out isHD");
                                 continue;
                             }
                             bool isRecommand;
-                            if (!bool.TryParse(strTemp[17], out isRecommand))
+                            if (!bool.TryParse(fields[17], out isRecommand))
                             {
                                 LogManager.Ins.DebugLog("bool.TryParse(strTemp[17], out isRecommand");
                                 continue;
                             }
                             bool isNew;
-                            if (!bool.TryParse(strTemp[18], out isNew))
+                            if (!bool.TryParse(fields[18], out isNew))
                             {
                                 LogManager.Ins.DebugLog("bool.TryParse(strTemp[18], out isNew");
                                 continue;
                             }
                             bool is3D;
-                            if (!bool.TryParse(strTemp[19], out is3D))
+                            if (!bool.TryParse(fields[19], out is3D))
                             {
                                 LogManager.Ins.DebugLog("bool.TryParse(strTemp[19], out is3D");
                                 continue;
                             }
                             double duration;
-                            if (!double.TryParse(strTemp[20], out duration))
+                            if (!double.TryParse(fields[20], out duration))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[20], out duration):");
                                 continue;
                             }
                             double currentPosition;
-                            if (!double.TryParse(strTemp[21], out currentPosition))
+                            if (!double.TryParse(fields[21], out currentPosition))
                             {
                                 LogManager.Ins.DebugLog("int.TryParse(strTemp[21], out currentPosition):");
                                 continue;
                             }
-                            string playLink = strTemp[22];
+                            string playLink = fields[22];
 
                             string programTitle = string.Empty;
 
@@ -353,11 +347,11 @@ namespace valvotec.sl.client.Factory
                             // ProgramTitle and ProgramIndex are read only when the line holds more
                             // than 24 fields. In that case a ProgramIndex that does not parse
                             // drops the whole record.
-                            if (strTemp.Length > 24)
+                            if (fields.Length > 24)
                             {
-                                programTitle = strTemp[23];
+                                programTitle = fields[23];
 
-                                if (!int.TryParse(strTemp[24], out programIndex))
+                                if (!int.TryParse(fields[24], out programIndex))
                                 {
                                     LogManager.Ins.DebugLog("int.TryParse(strTemp[24], out programIndex");
                                     continue;
@@ -367,7 +361,7 @@ namespace valvotec.sl.client.Factory
                             // The arguments follow the constructor's order, not the field order of
                             // the line; for example, playLink comes third and hasProgram comes
                             // after duration.
-                            tempHistoryRecord = new HistoryRecordInfo(
+                            HistoryRecordInfo historyRecord = new HistoryRecordInfo(
                                 channelVID,
                                 title,
                                 playLink,
@@ -395,15 +389,15 @@ namespace valvotec.sl.client.Factory
                                 programIndex
                                 );
 
-                            tempHistoryRecords.Add(tempHistoryRecord);
+                            historyRecords.Add(historyRecord);
                         }
 
                         if (isReverse)
                         {
-                            tempHistoryRecords.Reverse();
+                            historyRecords.Reverse();
                         }
 
-                        return tempHistoryRecords;
+                        return historyRecords;
                     }
                 }
             }

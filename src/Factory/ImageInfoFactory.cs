@@ -60,8 +60,6 @@ namespace valvotec.sl.client.Factory
                 {
                     if (reader.NodeType == XmlNodeType.Element && reader.Name == "Image")
                     {
-                        ImageInfo imageInfo = new ImageInfo();
-
                         // ReadToFollowing searches forward through the whole document, not just
                         // the current <Image>. Each Image must therefore hold ID, Name, Remark and
                         // URL in that order. A missing field is taken from a later element.

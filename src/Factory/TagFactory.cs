@@ -159,7 +159,6 @@ namespace valvotec.sl.client.Factory
             XmlReader xmlReader = XmlReader.Create(reader);
             while (xmlReader.Read())
             {
-                TagInfo tagInfo = null;
                 if (XmlNodeType.Element == xmlReader.NodeType && "tag" == xmlReader.Name)
                 {
                     string name="";
@@ -184,8 +183,7 @@ namespace valvotec.sl.client.Factory
                         }
                         if (XmlNodeType.EndElement == xmlReader.NodeType && "tag" == xmlReader.Name)
                         {
-                            tagInfo = new TagInfo(_typeID, _dimension, name, count);
-                            tagInfos.Add(tagInfo);
+                            tagInfos.Add(new TagInfo(_typeID, _dimension, name, count));
                             break;
                         }
                     }

@@ -126,12 +126,12 @@ namespace valvotec.sl.client.Factory
 
                 // e.Result throws on a network error or cancellation, which lands in the catch as
                 // a failure.
-                List<TypeInfo> ti = AnalysisXML(e.Result);
+                List<TypeInfo> typeInfos = AnalysisXML(e.Result);
                
                 // 回复中没有完整的 type 元素时为空列表。
                 if (GetTypesSucceed != null)
                 {
-                    GetTypesSucceed(this, ti);
+                    GetTypesSucceed(this, typeInfos);
                 }
             }
             catch (Exception exc)
@@ -157,50 +157,50 @@ namespace valvotec.sl.client.Factory
         /// <returns></returns>
         private List<TypeInfo> AnalysisXML(string result)
         {
-            XmlReader xr = XmlReader.Create(new StringReader(result));
+            XmlReader reader = XmlReader.Create(new StringReader(result));
 
             // 每个 type 元素加入一项，按回复中的顺序。
-            List<TypeInfo> ti = new List<TypeInfo>();
-            while (xr.Read())
+            List<TypeInfo> typeInfos = new List<TypeInfo>();
+            while (reader.Read())
             {
-                if (xr.NodeType == XmlNodeType.Element && xr.Name == "type")
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == "type")
                 {
                     int typeid = 0;
                     string typeName = "";
                     int count=0;
-                    while (xr.Read())
+                    while (reader.Read())
                     {
-                        if (xr.NodeType == XmlNodeType.Element)
+                        if (reader.NodeType == XmlNodeType.Element)
                         {
-                            string name = xr.Name;
+                            string name = reader.Name;
                             // Steps onto the child's text node; an empty element yields the end
                             // tag here and Int32.Parse of an empty value throws, reported as a
                             // failure.
-                            xr.Read();
+                            reader.Read();
                             switch (name)
                             {
                                 case "tid":
-                                    typeid = Int32.Parse(xr.Value);
+                                    typeid = Int32.Parse(reader.Value);
                                     break;
                                 case "name":
-                                    typeName = xr.Value;
+                                    typeName = reader.Value;
                                     break;
                                 case "count":
-                                    count = Int32.Parse(xr.Value);
+                                    count = Int32.Parse(reader.Value);
                                     break;
                             }
                         }
-                        if (xr.NodeType == XmlNodeType.EndElement && xr.Name == "type")
+                        if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "type")
                         {
                             // Missing tid or count stay 0 and a missing name stays empty.
-                            ti.Add(new TypeInfo(typeid, typeName, count));
+                            typeInfos.Add(new TypeInfo(typeid, typeName, count));
                             break;
                         }
                     }
                 }
 
             }
-            return ti;
+            return typeInfos;
         }
     }
 }
